@@ -1,0 +1,20 @@
+using System.Windows.Forms;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using TorvaRixUtils;
+using XMLExt;
+using GEOM;
+
+namespace LandaTro
+{
+    /// <summary>
+    /// Holds no state or members; the constructor does nothing.
+    /// </summary>
+    class CarpetHelperr
+    {
+        public CarpetHelperr()
+        {
+
+        }
+    }
+}
