@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using XMLExt;
-using TorvaRixUtils;
+using MProgUtils;
 
 namespace LandaTro
 {

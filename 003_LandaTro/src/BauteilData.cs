@@ -1,4 +1,4 @@
-using TorvaRixUtils;
+using MProgUtils;
 
 namespace LandaTro
 {

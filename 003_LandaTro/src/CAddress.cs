@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using TorvaRixUtils;
+using MProgUtils;
 
 namespace LandaTro
 {

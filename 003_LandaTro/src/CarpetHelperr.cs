@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using TorvaRixUtils;
+using MProgUtils;
 using XMLExt;
 using GEOM;
 

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
 using PdfFileWriter;
-using TorvaRixUtils;
+using MProgUtils;
 
 namespace LandaTro
 {

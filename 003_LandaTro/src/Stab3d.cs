@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Xml;
 using System.Windows.Forms;
 using XMLExt;
-using TorvaRixUtils;
+using MProgUtils;
 
 namespace LandaTro
 {
