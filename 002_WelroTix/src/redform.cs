@@ -244,6 +244,7 @@ namespace WelroTix {
                 // The hidden segment is replaced by a line that starts 84 units (scaled by factor)
                 // below the top block's anchor, so it does not run through that block.
                 PointF shrinkto = new PointF(drawpoint0.X, drawpoint0.Y + 84 * factor);
+                WView.Xform(ref shrinkto); WView.Xform(ref drawpoint1); // back to drawing coordinates, which Line transforms
                 SvgLine dnsegment = WView.Line(shrinkto, drawpoint1);
                 dnsegment.Stroke = segToShrink.Stroke;//like in the roll symbol xml
 
@@ -390,7 +391,7 @@ namespace WelroTix {
             }
             int X1 = 0, X2 = 0, Len = 0;
             foreach(SubCarpet sb in acp.SubCarps) {
-                sb.GetDims(ref X1, ref X2, ref Len);
+                sb.GetDims(out X1, out X2, out Len);
                 Carpet sc = sb.GetCarpet();
                 string infoss= string.Format("{0}/{1}mm {2} kg", sc.Length_i, sc.Width_i, sc.Weight);
                 RenderRollSymb(sb.PosTxt(), infoss, sb.GetExtent(BarDX,pixpermmX,pixpermmy), ShowLastBarAsRed);

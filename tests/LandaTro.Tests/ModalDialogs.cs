@@ -10,8 +10,8 @@ namespace LandaTro.Tests
 {
     /// <summary>
     /// Runs a call on the one thread that Windows Forms uses in the tests, and closes every modal
-    /// window it opens, so that no test waits on a dialog. Returns the title and text of each
-    /// window closed.
+    /// window it opens (or answers it), so that no test waits on a dialog. Returns the title and
+    /// text of each window met.
     /// </summary>
     static class ModalDialogs
     {
@@ -24,7 +24,7 @@ namespace LandaTro.Tests
             ui.Start();
         }
 
-        public static List<string> CloseAll(Action call)
+        public static List<string> CloseAll(Action call, Action<Form> answer = null)
         {
             List<string> seen = null;
             Exception error = null;
@@ -32,7 +32,7 @@ namespace LandaTro.Tests
             {
                 queue.Add(() =>
                 {
-                    try { seen = Run(call); } catch (Exception e) { error = e; } finally { done.Set(); }
+                    try { seen = Run(call, answer ?? (f => f.Close())); } catch (Exception e) { error = e; } finally { done.Set(); }
                 });
                 done.Wait();
             }
@@ -40,7 +40,7 @@ namespace LandaTro.Tests
             return seen;
         }
 
-        static List<string> Run(Action call)
+        static List<string> Run(Action call, Action<Form> answer)
         {
             var seen = new List<string>();
             using (var timer = new System.Windows.Forms.Timer { Interval = 20 })
@@ -50,7 +50,7 @@ namespace LandaTro.Tests
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                     {
                         seen.Add(Describe(f));
-                        f.Close();
+                        answer(f);
                     }
                 };
                 timer.Start();
