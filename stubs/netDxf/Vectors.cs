@@ -1,15 +1,6 @@
 // Replacement for the netDxf library, which no registry here serves: the members that this
 // project calls, written for it. Points, vectors and the 4x4 transformation matrix.
 namespace netDxf {
-    public struct Vector2 {
-        public double X { get; set; }
-        public double Y { get; set; }
-
-        public Vector2(double x, double y) {
-            X = x; Y = y;
-        }
-    }
-
     public struct Vector3 {
         public double X { get; set; }
         public double Y { get; set; }
