@@ -1,5 +1,4 @@
 using BIMModule.Controls;
-using BIMModule.Models;
 using BIMModule.Models.IfcProductModels._2DRepresentations;
 using Geometry;
 using System.Collections.Generic;

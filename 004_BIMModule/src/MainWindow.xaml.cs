@@ -68,7 +68,7 @@ namespace BIMModule
         {
             ViewModelLocator.InitVMs();
 
-            this.buildingBrowserDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(BuildingBrowserViewModel.FlatRows))
+            this.buildingBrowserDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(BuildingTreeViewModel.FlatRows))
             {
                 Mode = BindingMode.OneWay,
                 Source = ViewModelLocator.BuildingTreeViewModel
@@ -95,34 +95,34 @@ namespace BIMModule
 
             // Wire up menu controller callbacks
             _menuController.SetCallbacks(
-                loadIfc: LoadIfc,
-                updateTxtTrace: (text) => txtTrace.Text = text,
-                close: () => this.Close(),
-                viewHome: () => _viewportController?.ViewHome(),
-                clearBuildingStoreyToolbarButtons: () => {
+                loadIfcCallback: LoadIfc,
+                setTraceTextCallback: (text) => txtTrace.Text = text,
+                closeApplicationCallback: () => this.Close(),
+                viewHomeCallback: () => _viewportController?.ViewHome(),
+                resetBuildingStoreyToolbarButtonsCallback: () => {
                     foreach (var button in _buildingStoreyToolbarButtons)
                     {
                         button.IsChecked = false;
                     }
                 },
-                getMainWindow: this,
-                showPreferences: () => _preferencesWindow.Show(),
-                showCuttingPlanes: (show) => {
+                mainWindow: this,
+                showPreferencesWindowCallback: () => _preferencesWindow.Show(),
+                showCuttingPlanesWindowCallback: (show) => {
                     if (show)
                         _cuttingPlanesWindow.Show();
                     else
                         _cuttingPlanesWindow.Hide();
                 },
-                getCuttingPlanesWindow: () => _cuttingPlanesWindow,
-                showProgressDialog: ShowProgressDialog,
-                closeProgressDialog: CloseProgressDialog
+                getCuttingPlanesWindowCallback: () => _cuttingPlanesWindow,
+                showProgressCallback: ShowProgressDialog,
+                hideProgressCallback: CloseProgressDialog
             );
 
             // Initialize viewport controller
             _viewportController = new ViewportController();
             _viewportController.SetCallbacks(
-                clearBuildingTreeSelection: () => ClearBuildingTreeSelection(),
-                updateTxtTrace: (text) => txtTrace.Text = text
+                onVoidClickedCallback: () => ClearBuildingTreeSelection(),
+                setTraceTextCallback: (text) => txtTrace.Text = text
             );
             _viewportController.NodeClicked += HandleIfcNodeClicked;
 
@@ -256,12 +256,15 @@ namespace BIMModule
             _viewportController.ViewHome();
 
             // setup filter window again
-            ViewModelLocator.FilterViewModel.RequestClose += (s, e) => _menuController.HandleFilterWindowClosed();
+            ViewModelLocator.FilterViewModel.RequestClose -= OnFilterRequestClose;
+            ViewModelLocator.FilterViewModel.RequestClose += OnFilterRequestClose;
 
             Title = "GalveLor BIMTools - " + fileName;
 
             TreeItem.dbg_isExpandedSet = 0;
         }
+
+        private void OnFilterRequestClose(object sender, EventArgs e) => _menuController.HandleFilterWindowClosed();
 
 
         private void onCameraChanged(object sender, EventArgs e)

@@ -304,8 +304,9 @@ namespace BIMModule.Helpers
             buildingRefDest.SetChildren();
 
             // Must follow SetChildren, because openings are attached by looking up existing
-            // drawable nodes by label.
+            // drawable nodes by label; the children are then set again to take in the openings.
             getOpenings(model, buildingRefDest);
+            buildingRefDest.SetChildren();
 
             buildingRefDest.BuildPropertySetCatalog();
         }

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using BIMModule.Constants;
 using BIMModule.Models.IfcProductModels;
 using BIMModule.Types;
 using BIMModule.Types.EventArgsExtensions;
@@ -168,7 +167,7 @@ namespace BIMModule.Helpers
         {
             var modelGroup = BIMModule.ViewModels.ViewModelLocator.HelixViewPortViewModel?.ModelGroup;
             if (modelGroup == null) return;
-            foreach (var geometry in node.mDisplayed.Children)
+            foreach (GeometryModel3D geometry in node.mDisplayed.Children)
             {
                 var identifier = geometry.GetValue(FrameworkElement.TagProperty) as ModelIdentifier;
                 if (identifier != null)
@@ -188,7 +187,7 @@ namespace BIMModule.Helpers
         {
             var modelGroup = BIMModule.ViewModels.ViewModelLocator.HelixViewPortViewModel?.ModelGroup;
             if (modelGroup == null) return;
-            foreach (var geometry in node.mDisplayed.Children)
+            foreach (GeometryModel3D geometry in node.mDisplayed.Children)
             {
                 var identifier = geometry.GetValue(FrameworkElement.TagProperty) as ModelIdentifier;
                 if (identifier != null)
@@ -460,7 +459,7 @@ namespace BIMModule.Helpers
             _modelsInHelix = new Dictionary<string, GeometryModel3D>();
             foreach (var _node in visible)
                 {
-                    foreach (var geometry in _node.mDisplayed.Children)
+                    foreach (GeometryModel3D geometry in _node.mDisplayed.Children)
                     {
                         var identifier = geometry.GetValue(FrameworkElement.TagProperty) as ModelIdentifier;
                         if (identifier != null)

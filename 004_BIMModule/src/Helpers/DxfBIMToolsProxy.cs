@@ -1,6 +1,6 @@
 using BIMModule.Models.CADModels;
 using Geometry;
-using IfcExporter;
+using static BIMModule.Helpers.IfcExporter;
 using netDxf;
 using netDxf.Entities;
 using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace BIMModule.Helpers
         {
             var cadObjects = new List<BIMModule.Models.CADModels.CADObject>();
             //all line objects are treated as beams
-            foreach (Line line in dxf.Entities.Lines)
+            foreach (netDxf.Entities.Line line in dxf.Entities.Lines)
             {
                 cadObjects.Add(CADBeam.FromDxf(line));
             }

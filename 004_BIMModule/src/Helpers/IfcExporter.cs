@@ -25,11 +25,9 @@ using Xbim.Ifc4.ProfileResource;
 using BIMModule.Helpers;
 using BIMModule.Types.EventArgsExtensions;
 using netDxf;
-using BIMModule.Utilities;
 using BIMModule.Models.CADModels;
 using System.IO;
 using BIMModule.Types;
-using static BIMModule.ExtensionMethods;
 using Xbim.Ifc4.GeometricModelResource;
 using Vector3 = Geometry.Vector3;
 

@@ -132,7 +132,7 @@ public static class IfcPropertyLoader
             name,
             description,
             IfcProperty.PropertySource.IFCFile,
-            isIfcProperty: !inheritedFromType)
+            editable: !inheritedFromType)
         {
             IfcProductLabel = ifcPropertySet.EntityLabel,
             InheritedFromType = inheritedFromType
@@ -161,7 +161,7 @@ public static class IfcPropertyLoader
             qtoName,
             quantitySet.Description ?? "",
             IfcProperty.PropertySource.IFCFile,
-            isIfcProperty: false)
+            editable: false)
         {
             IfcProductLabel = quantitySet.EntityLabel,
             InheritedFromType = inheritedFromType,
@@ -178,8 +178,8 @@ public static class IfcPropertyLoader
                 qtyValue,
                 IfcProperty.PropertySource.IFCFile,
                 qty.EntityLabel,
-                isIfcProperty: false,
-                definitionKind: IfcProperty.PropertyDefinitionKind.Quantity);
+                editable: false,
+                kind: IfcProperty.PropertyDefinitionKind.Quantity);
         }
 
         // A quantity set with no quantities is not added to the merge.
@@ -260,7 +260,7 @@ public static class IfcPropertyLoader
                     complexProperty.Name.ToString(),
                     complexProperty.UsageName.ToString(),
                     IfcProperty.PropertySource.IFCFile,
-                    isIfcProperty: false)
+                    editable: false)
                 {
                     IfcProductLabel = complexProperty.EntityLabel,
                     DefinitionKind = IfcProperty.PropertyDefinitionKind.Complex,

@@ -1,4 +1,3 @@
-using BIMModule.Models.IfcAnalytical.GeometryObject;
 using BIMModule.Models.IfcProductModels;
 using BIMModule.ViewModels;
 using Geometry;

@@ -417,6 +417,34 @@ namespace BIMModule.Services
             ProgressChanged?.Invoke(this, new ProgressEventArgs(percentProgress, userState as string ?? string.Empty));
         }
 
+        /// <summary>
+        /// Opens the source IFC, adds to each product the property sets made in the properties
+        /// grid (source User), through the helper of its schema, and saves it as the target.
+        /// </summary>
+        public void SaveIfc(string sourceFile, string targetFile, Building building)
+        {
+            using (var model = IfcStore.Open(sourceFile))
+            {
+                using (var txn = model.BeginTransaction("Save property sets"))
+                {
+                    foreach (IfcNode node in building.BuildingStoreys.Cast<IfcNode>().Concat(building.Children))
+                    {
+                        if (node.PropertySets == null) continue;
+                        var entity = model.Instances[node.IfcProductLabel];
+                        foreach (var propertySet in node.PropertySets.Where(p => p.Source == XbimProperty.PropertySource.User))
+                        {
+                            if (entity is Xbim.Ifc2x3.Kernel.IfcObject ifc2x3Object)
+                                AddPropertySetIfc2x3(model, propertySet, ifc2x3Object);
+                            else if (entity is IfcObjectDefinition ifc4Object)
+                                AddPropertySetIfc4(model, propertySet, ifc4Object);
+                        }
+                    }
+                    txn.Commit();
+                }
+                model.SaveAs(targetFile);
+            }
+        }
+
         private void AddPropertySetIfc4(IModel iModel, XbimProperty propertySet, IfcObjectDefinition product)
         {
             var ifcPropertySet = iModel.Instances.New<IfcPropertySet>(); //Neues Propertyset

@@ -477,6 +477,9 @@ public class MenuController
             List<Plane> cutPlanes = buildingStorey.CoverWithCutPlanes();
             for (int i = 0; i < cutPlanes.Count; i++)
             {
+                CuttingPlane cuttingPlane = CuttingPlane.FromPointAndNormal(cutPlanes[i].PointOnPlane(), cutPlanes[i].Normal);
+                cuttingPlane.Name = buildingStorey.Name + " " + (i + 1);
+                RayCastManager.AddCuttingPlane(cuttingPlane);
             }
         }
     }

@@ -70,6 +70,8 @@ namespace BIMModule.Services
     /// <param name="building">The Building model to display.</param>
     public void Initialize(HelixViewport3D viewport, Building building)
     {
+      // A new load initializes again: the subscriptions of the last one go first.
+      Cleanup();
       _viewport = viewport ?? throw new ArgumentNullException(nameof(viewport));
       _building = building ?? throw new ArgumentNullException(nameof(building));
 
@@ -249,9 +251,10 @@ namespace BIMModule.Services
     /// </summary>
     private void SubscribeToDisplayManagerEvents()
     {
-      // The trace handler is an anonymous lambda, so Cleanup cannot detach it.
-      DisplayManager.RequestWriteToTrace += (sender, args) => Trace.WriteLine(args.Message);
+      DisplayManager.RequestWriteToTrace += WriteDisplayManagerTrace;
     }
+
+    private static void WriteDisplayManagerTrace(object? sender, Types.EventArgsExtensions.MessageEventArgs args) => System.Diagnostics.Trace.WriteLine(args.Message);
 
     /// <summary>
     /// Subscribes to building events and the drawable nodes of the building.
@@ -586,6 +589,7 @@ namespace BIMModule.Services
       RayCastManager.VoidClicked -= HandleRayCastVoidClicked;
       RayCastManager.MouseOverNode -= HandleRayCastMouseOverNode;
       RayCastManager.MouseOverVoid -= HandleRayCastMouseOverVoid;
+      DisplayManager.RequestWriteToTrace -= WriteDisplayManagerTrace;
     }
 
     #endregion

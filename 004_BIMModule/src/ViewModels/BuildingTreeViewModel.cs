@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using BIMModule.Helpers;
-using BIMModule.RevitElements;
 using BIMModule.Models.IfcProductModels;
 using BIMModule.ViewModels.BuildingBrowser;
 using System.Windows;

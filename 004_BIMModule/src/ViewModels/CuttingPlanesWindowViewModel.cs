@@ -1,5 +1,4 @@
 using BIMModule.Helpers;
-using BIMModule.RevitElements;
 using BIMModule.Types;
 using BIMModule.Views;
 using Geometry;

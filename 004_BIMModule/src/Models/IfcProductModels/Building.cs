@@ -1,6 +1,3 @@
-using BIMModule.Events;
-using BIMModule.ExtensionMethods;
-using BIMModule.Geometries;
 using BIMModule.Helpers;
 using BIMModule.Types;
 using BIMModule.Types.EventArgsExtensions;

@@ -1,4 +1,3 @@
-using BIMModule.Geometries;
 using BIMModule.Types;
 using Xbim.Ifc4.Interfaces;
 

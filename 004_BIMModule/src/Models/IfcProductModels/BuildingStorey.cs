@@ -13,7 +13,6 @@ public class BuildingStorey : IfcNode
     const double standardCutPlaneOffset = 1.5;
     const double alternativeCutPlaneOffset = 0.1;
 
-    public bool Visible { get; set; }
     public string LongName { get; internal set; }
     public List<Wall> Walls;
     public List<Column> Columns;

@@ -418,10 +418,10 @@ namespace BIMModule.Models.IfcProductModels
 
                 var countRec = new XDataRecord(XDataCode.Int32, OffsetVectors.Count);
                 xRec.XDataRecord.Add(countRec);
-                foreach (var ov in OffsetVectors)
+                foreach (var offset in OffsetVectors)
                 {
-                    // Offsets are transformed in place, so calling ToDxf twice transforms them
-                    // twice.
+                    // A copy is transformed, so the bar's own offsets stay as they are for the next export.
+                    var ov = offset.Copy();
                     ov.TransformByMatrix4(m4);
                     var xOffset = new XDataRecord(XDataCode.RealX, ov.X);
                     var yOffset = new XDataRecord(XDataCode.RealY, ov.Y);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using BIMModule.Helpers;
-using BIMModule.Models.IfcGeometryModels;
 using BIMModule.Models.IfcProductModels;
 
 namespace BIMModule.ViewModels.BuildingBrowser
