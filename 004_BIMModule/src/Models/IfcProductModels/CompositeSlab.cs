@@ -2,7 +2,6 @@ using Geometry;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
-using Xbim.Common.XbimExtensions;
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.MeasureResource;

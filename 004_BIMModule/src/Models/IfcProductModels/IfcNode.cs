@@ -8,7 +8,6 @@ using netDxf;
 using netDxf.Tables;
 using netDxf.Entities;
 using Xbim.Ifc4.Interfaces;
-using Xbim.Ifc2x3.ActorResource;
 using System.Windows.Controls;
 using System.Diagnostics;
 

@@ -1,0 +1,146 @@
+// Stand-in for the Xbim toolkit (see Common.cs): the store, its geometry types and the model
+// context, which has no geometry engine and makes no shapes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xbim.Common;
+using Xbim.Common.Geometry;
+using Xbim.Common.Step21;
+using Xbim.IO;
+
+namespace Xbim.Common.Geometry {
+    public enum XbimGeometryRepresentationType {
+        OpeningsAndAdditionsIncluded,
+        OpeningsAndAdditionsExcluded,
+        OpeningsAndAdditionsOnly,
+        OpeningsAndAdditionsExcludedNoBoundingBox,
+    }
+
+    /// <summary>Affine matrix in the row-vector convention: the translation is OffsetX/Y/Z.</summary>
+    public struct XbimMatrix3D {
+        public double M11 { get; set; }
+        public double M12 { get; set; }
+        public double M13 { get; set; }
+        public double M14 { get; set; }
+        public double M21 { get; set; }
+        public double M22 { get; set; }
+        public double M23 { get; set; }
+        public double M24 { get; set; }
+        public double M31 { get; set; }
+        public double M32 { get; set; }
+        public double M33 { get; set; }
+        public double M34 { get; set; }
+        public double OffsetX { get; set; }
+        public double OffsetY { get; set; }
+        public double OffsetZ { get; set; }
+        public double M44 { get; set; }
+    }
+
+    public interface IXbimShapeGeometryData {
+        byte[] ShapeData { get; }
+    }
+
+    public class XbimShapeGeometry : IXbimShapeGeometryData {
+        public byte[] ShapeData { get; set; }
+    }
+
+    public class XbimShapeInstance {
+        public int IfcProductLabel { get; set; }
+        public int ShapeGeometryLabel { get; set; }
+        public bool HasStyle => StyleLabel > 0;
+        public int StyleLabel { get; set; }
+        public XbimGeometryRepresentationType RepresentationType { get; set; }
+        public XbimMatrix3D Transformation { get; set; }
+    }
+}
+
+namespace Xbim.Ifc {
+    public class XbimEditorCredentials {
+        public string ApplicationDevelopersName { get; set; }
+        public string ApplicationFullName { get; set; }
+        public string ApplicationIdentifier { get; set; }
+        public string ApplicationVersion { get; set; }
+        public string EditorsFamilyName { get; set; }
+        public string EditorsGivenName { get; set; }
+        public string EditorsOrganisationName { get; set; }
+    }
+
+    /// <summary>An in-memory IFC model read from and written to STEP files.</summary>
+    public class IfcStore : IModel, IDisposable {
+        readonly EntityCollection instances;
+
+        IfcStore(XbimSchemaVersion schema) {
+            instances = new EntityCollection(this);
+            SchemaVersion = schema;
+        }
+
+        public IEntityCollection Instances => instances;
+        public XbimSchemaVersion SchemaVersion { get; }
+        public IStepFileHeader Header { get; private set; } = new StepFileHeader("");
+        public IModelFactors ModelFactors { get; } = new Factors();
+        public IGeometryStore GeometryStore { get; } = new NoGeometry();
+
+        public static IfcStore Create(XbimEditorCredentials editorDetails, XbimSchemaVersion ifcVersion, XbimStoreType storageType) {
+            return new IfcStore(ifcVersion) { Header = new StepFileHeader(editorDetails?.ApplicationFullName ?? "") };
+        }
+
+        public static IfcStore Open(string path, XbimEditorCredentials editorDetails = null, double? ifcDatabaseSizeThreshHold = null, ReportProgressDelegate progDelegate = null) {
+            string text = File.ReadAllText(path);
+            var store = new IfcStore(StepFile.ReadSchema(text));
+            store.Header = new StepFileHeader(StepFile.ReadCreatingApplication(text));
+            StepFile.Read(text, store.instances);
+            progDelegate?.Invoke(100, path);
+            return store;
+        }
+
+        public ITransaction BeginTransaction(string name = null) => new Transaction();
+
+        /// <summary>Copies the products and all entities they refer to, once each, into this model.</summary>
+        public void InsertCopy(IEnumerable<Xbim.Ifc4.Interfaces.IIfcProduct> products, bool includeGeometry, bool keepLabels, XbimInstanceHandleMap mappings) {
+            foreach (var product in products) StepFile.Copy((PersistEntity)product, instances, mappings, keepLabels);
+        }
+
+        public void SaveAs(string fileName) {
+            File.WriteAllText(fileName, StepFile.Write(instances, SchemaVersion, Header.CreatingApplication, Path.GetFileName(fileName)));
+        }
+
+        public void Dispose() { }
+
+        class Transaction : ITransaction {
+            public void Commit() { }
+            public void Dispose() { }
+        }
+
+        class StepFileHeader : IStepFileHeader {
+            public StepFileHeader(string app) { CreatingApplication = app; }
+            public string CreatingApplication { get; }
+        }
+
+        class Factors : IModelFactors {
+            public double DeflectionAngle => 0.5;
+            public double DeflectionTolerance => 0.001;
+            public double OneMilliMetre => 0.001;
+        }
+
+        class NoGeometry : IGeometryStore {
+            public bool IsEmpty => true;
+        }
+    }
+}
+
+namespace Xbim.ModelGeometry.Scene {
+    /// <summary>The stand-in has no geometry engine: the context holds no shapes.</summary>
+    public class Xbim3DModelContext {
+        public Xbim3DModelContext(IModel model, string contextType = "model") { }
+
+        public bool CreateContext(ReportProgressDelegate progDelegate = null, bool adjustWcs = true) {
+            progDelegate?.Invoke(100, null);
+            return true;
+        }
+
+        public IEnumerable<XbimShapeInstance> ShapeInstances() => Enumerable.Empty<XbimShapeInstance>();
+
+        public XbimShapeGeometry ShapeGeometry(XbimShapeInstance shapeInstance) => new XbimShapeGeometry { ShapeData = Array.Empty<byte>() };
+    }
+}
