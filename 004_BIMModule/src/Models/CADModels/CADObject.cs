@@ -55,7 +55,7 @@ namespace BIMModule.Models.CADModels
         /// reads Xdata entries of the objects and returns as list of <param name="Dictionary"/> 
         /// where keys are the Xdata names and the data values in simple dict
         /// </summary>
-        public static List<Dictionary<string, dynamic>> GetProperties(Polyline2D line)
+        public static List<Dictionary<string, dynamic>> GetProperties(DxfObject line)
         {
             List<Dictionary<string, dynamic>> properties = null;
             // Collects every registry starting with PROPS, not only PROPS0 to PROPS9, and keeps
