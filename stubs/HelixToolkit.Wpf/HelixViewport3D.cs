@@ -132,6 +132,40 @@ namespace HelixToolkit.Wpf {
         }
     }
 
+    /// <summary>Line segments, a pair of points each, drawn as thin boxes.</summary>
+    public class LinesVisual3D : ModelVisual3D {
+        public static readonly DependencyProperty PointsProperty = DependencyProperty.Register(nameof(Points), typeof(Point3DCollection), typeof(LinesVisual3D), new PropertyMetadata(null, (d, e) => ((LinesVisual3D)d).Rebuild()));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(nameof(Color), typeof(Color), typeof(LinesVisual3D), new PropertyMetadata(Colors.Black, (d, e) => ((LinesVisual3D)d).Rebuild()));
+
+        public Point3DCollection Points { get => (Point3DCollection)GetValue(PointsProperty); set => SetValue(PointsProperty, value); }
+        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
+        public double Thickness { get; set; } = 0.01;
+
+        void Rebuild() {
+            var mesh = new MeshGeometry3D();
+            Point3DCollection pts = Points ?? new Point3DCollection();
+            for (int i = 0; i + 1 < pts.Count; i += 2) {
+                Vector3D dir = pts[i + 1] - pts[i];
+                if (dir.Length == 0) continue;
+                Vector3D side = Vector3D.CrossProduct(dir, Math.Abs(dir.Z) < 0.9 * dir.Length ? new Vector3D(0, 0, 1) : new Vector3D(1, 0, 0));
+                side.Normalize();
+                Vector3D up = Vector3D.CrossProduct(side, dir);
+                up.Normalize();
+                side *= Thickness / 2;
+                up *= Thickness / 2;
+                int b = mesh.Positions.Count;
+                foreach (Point3D p in new[] { pts[i], pts[i + 1] })
+                    foreach (Vector3D o in new[] { side + up, side - up, -side - up, -side + up }) mesh.Positions.Add(p + o);
+                for (int k = 0; k < 4; k++) {
+                    int n = (k + 1) % 4;
+                    foreach (int idx in new[] { b + k, b + n, b + 4 + n, b + k, b + 4 + n, b + 4 + k }) mesh.TriangleIndices.Add(idx);
+                }
+            }
+            var material = new DiffuseMaterial(new SolidColorBrush(Color));
+            Content = new GeometryModel3D(mesh, material) { BackMaterial = material };
+        }
+    }
+
     public static class MeshGeometryHelper {
         /// <summary>
         /// The edges (pairs of indices) where two triangles meet at more than minimumAngle degrees.

@@ -41,8 +41,8 @@ namespace Xbim.Common {
     }
 
     public interface IModelFactors {
-        double DeflectionAngle { get; }
-        double DeflectionTolerance { get; }
+        double DeflectionAngle { get; set; }
+        double DeflectionTolerance { get; set; }
         double OneMilliMetre { get; }
     }
 

@@ -118,8 +118,8 @@ namespace Xbim.Ifc {
         }
 
         class Factors : IModelFactors {
-            public double DeflectionAngle => 0.5;
-            public double DeflectionTolerance => 0.001;
+            public double DeflectionAngle { get; set; } = 0.5;
+            public double DeflectionTolerance { get; set; } = 0.001;
             public double OneMilliMetre => 0.001;
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Geometry;
 using Xbim.Ifc;
 using Xbim.Ifc4.GeometricModelResource;
+using BIMModule.Helpers;
 using BIMModule.Types;
 
 using Vector3 = Geometry.Vector3;
