@@ -56,6 +56,12 @@ namespace Xbim.Ifc4.Kernel {
 
         /// <summary>SI units with the length in millimetres, and the model's 3D context.</summary>
         public void Initialize(ProjectUnits units) {
+            Model.Instances.New<IfcGeometricRepresentationContext>(c => {
+                c.ContextType = "Model";
+                c.CoordinateSpaceDimension = 3;
+                c.Precision = 1e-5;
+                c.WorldCoordinateSystem = Model.Instances.New<IfcAxis2Placement3D>(a => a.Location = Model.Instances.New<IfcCartesianPoint>(p => p.SetXYZ(0, 0, 0)));
+            });
             UnitsInContext = Model.Instances.New<IfcUnitAssignment>();
             UnitsInContext.Units.Add(Model.Instances.New<IfcSIUnit>(u => { u.UnitType = IfcUnitEnum.LENGTHUNIT; u.Prefix = IfcSIPrefix.MILLI; u.Name = IfcSIUnitName.METRE; }));
             UnitsInContext.Units.Add(Model.Instances.New<IfcSIUnit>(u => { u.UnitType = IfcUnitEnum.AREAUNIT; u.Name = IfcSIUnitName.SQUARE_METRE; }));
