@@ -45,10 +45,10 @@ namespace netDxf {
             P(9, "$HANDSEED"); P(5, (nextHandle + 0x10000).ToString("X"));
             P(0, "ENDSEC");
             P(0, "SECTION"); P(2, "TABLES");
-            P(0, "TABLE"); P(2, "LAYER"); P(70, layers.Count);
+            P(0, "TABLE"); P(2, "LAYER"); P(5, NextHandle()); P(100, "AcDbSymbolTable"); P(70, layers.Count);
             foreach (string l in layers) { P(0, "LAYER"); P(5, NextHandle()); P(100, "AcDbSymbolTableRecord"); P(100, "AcDbLayerTableRecord"); P(2, l); P(70, 0); P(62, 7); P(6, "CONTINUOUS"); }
             P(0, "ENDTAB");
-            P(0, "TABLE"); P(2, "APPID"); P(70, apps.Count);
+            P(0, "TABLE"); P(2, "APPID"); P(5, NextHandle()); P(100, "AcDbSymbolTable"); P(70, apps.Count);
             foreach (string a in apps) { P(0, "APPID"); P(5, NextHandle()); P(100, "AcDbSymbolTableRecord"); P(100, "AcDbRegAppTableRecord"); P(2, a); P(70, 0); }
             P(0, "ENDTAB");
             P(0, "ENDSEC");
