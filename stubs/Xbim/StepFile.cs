@@ -56,7 +56,11 @@ namespace Xbim.Common {
                     string inner = Value(x.Value, false);
                     return typed ? x.GetType().Name.ToUpperInvariant() + "(" + inner + ")" : inner;
                 }
-                case IEnumerable list: return "(" + string.Join(",", list.Cast<object>().Select(o => Value(o, true))) + ")";
+                case IEnumerable list: {
+                    // Items of a select (an interface) say their type; plain measures do not.
+                    bool typedItems = list.GetType().IsGenericType && list.GetType().GetGenericArguments()[0].IsInterface;
+                    return "(" + string.Join(",", list.Cast<object>().Select(o => Value(o, typedItems))) + ")";
+                }
                 default: return System.Convert.ToString(v, Inv);
             }
         }
