@@ -145,11 +145,18 @@ namespace LandaTro
                 {
                     int n = int.Parse(Word(line, out string val).Substring(1));
                     CAddress addr = alleAddr[n / 10 - 1];
-                    string[] fields = { addr.Name1, addr.Name2, addr.Strasse, addr.PLZAndOrt, addr.Land, addr.Tel, addr.Fax, addr.Mail };
-                    fields[n % 10] = val;
-                    addr.Name1 = fields[0]; addr.Name2 = fields[1]; addr.Strasse = fields[2];
-                    addr.Land = fields[4]; addr.Tel = fields[5]; addr.Fax = fields[6]; addr.Mail = fields[7];
-                    if (n % 10 == 3) addr.SetPlzAndOrt(val);
+                    // The field order of CAddress.WriteTec.
+                    switch (n % 10)
+                    {
+                        case 0: addr.Name1 = val; break;
+                        case 1: addr.Name2 = val; break;
+                        case 2: addr.Strasse = val; break;
+                        case 3: addr.SetPlzAndOrt(val); break;
+                        case 4: addr.Land = val; break;
+                        case 5: addr.Tel = val; break;
+                        case 6: addr.Fax = val; break;
+                        case 7: addr.Mail = val; break;
+                    }
                 }
                 else if (line.StartsWith("#"))
                     SetHeader(Word(line, out string val), val);
@@ -394,7 +401,7 @@ namespace LandaTro
                 bool known = band != null;
                 if (!known)
                     band = new BandData { Offset = axis - xbase, Name = "Band " + i, SpiralDs = (short)Math.Round(TecComment_spiraldiam * 1000) };
-                List<Stab3d> crossing = Bars.Where(b => xbase + b.QuerMas <= axis && axis <= xbase + b.QuerMas + b.Len).ToList();
+                List<Stab3d> crossing = Bars.Where(b => Crosses(b, axis, xbase)).ToList();
                 band.BarCount = crossing.Count;
                 band.AreaBars = crossing.Sum(b => b.BarSectArea());
                 band.startY = crossing.Count == 0 ? 0 : crossing.First().Offset;
@@ -412,7 +419,13 @@ namespace LandaTro
         public bool SkipFirstBand()
         {
             int xbase = GetXBaseValue();
-            return !Bars.Any(b => xbase + b.QuerMas <= FirstAxis && FirstAxis <= xbase + b.QuerMas + b.Len);
+            return !Bars.Any(b => Crosses(b, FirstAxis, xbase));
+        }
+
+        /// <summary>True when the bar, placed at xbase in the frame, reaches across the axis.</summary>
+        static bool Crosses(Stab3d bar, int axis, int xbase)
+        {
+            return xbase + bar.QuerMas <= axis && axis <= xbase + bar.QuerMas + bar.Len;
         }
 
         /// <summary>kg per metre of a steel bar of that diameter in metres.</summary>

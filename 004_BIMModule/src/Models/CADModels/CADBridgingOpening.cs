@@ -23,11 +23,11 @@ namespace BIMModule.Models.CADModels
         public CADOpening CreateOpening()
         {
             Point3 start = _beam.StartPoint, end = _beam.EndPoint;
-            var along = new Vector3(end.X - start.X, end.Y - start.Y, 0);
             // A vertical beam has no direction in plan: its footprint is a square of its width.
-            if (along.GetLength() < Utils.Epsilon) along = new Vector3(_beam.Width, 0, 0);
+            if (new Vector3(end.X - start.X, end.Y - start.Y, 0).GetLength() < Utils.Epsilon)
+                end = new Point3(start.X + _beam.Width, start.Y, start.Z);
+            var along = new Vector3(end.X - start.X, end.Y - start.Y, 0);
             Vector3 across = Vector3.Cross(along, Vector3.UnitZ).Normalized() * (_beam.Width / 2);
-            if (start.X == end.X && start.Y == end.Y) end = new Point3(start.X + _beam.Width, start.Y, start.Z);
 
             var contour = new List<Point3>
             {
