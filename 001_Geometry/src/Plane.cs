@@ -23,12 +23,8 @@ namespace Geometry {
             this.Normal = vNorm;
             this.D = d;
         }
-        /// <summary>
-        /// Pass a unit normal. D is the dot product with the normal as given, while the stored
-        /// normal is normalized.
-        /// </summary>
         public static Plane FromPointAndNormal(Point3 point, Vector3 normal) {
-            double p = Vector3.Dot(normal, point.ToVector3());
+            double p = Vector3.Dot(normal.Normalized(), point.ToVector3());
             return new Plane(normal, p);
         }
         /// <summary>

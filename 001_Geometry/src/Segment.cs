@@ -33,13 +33,11 @@ namespace Geometry {
             Segment clon = new Segment(p1, p2);
             return clon;
         }
-        /// <summary>
-        /// Swaps only the endpoints; vDirection keeps pointing from the old P1.
-        /// </summary>
         public void Reverse() {
             Point3 temp = this.P1.Clone();
             this.P1 = this.P2;
             this.P2 = temp; 
+            RefreshFromEndpoints();
         }
         public bool ContainsSegment(Segment s) {
             if (s.P1.OnSegment(this) && s.P2.OnSegment(this))

@@ -70,7 +70,7 @@ namespace Geometry {
             List<Triangle> result = new List<Triangle> { unorderedTriangles[0] };
             Triangle current = unorderedTriangles[0];
             unorderedTriangles.Remove(unorderedTriangles[0]);
-            while (unorderedTriangles.Count > 1) {
+            while (unorderedTriangles.Count > 0) {
                 for (int i = 0; i < unorderedTriangles.Count; i++) {
                     if (current.isAdjacentTo(unorderedTriangles[i])) {
                         result.Add(unorderedTriangles[i]);

@@ -92,6 +92,23 @@ namespace Geometry.Tests {
         }
 
         [Fact]
+        public void PlaneFromRawNormal_ReversedSegment_AndOrderedTriangles() {
+            var plane = Plane.FromPointAndNormal(new Point3(0, 0, 3), new Vector3(0, 0, 2));
+            Assert.Equal(3.0, plane.D, 9);
+
+            var seg = new Segment(new Point3(0, 0, 0), new Point3(0, 0, 4));
+            seg.Reverse();
+            Assert.NotNull(plane.IntersectSegment(seg));
+            Assert.True(new Point3(0, 0, 2).OnSegment(seg));
+
+            var fan = new List<Triangle> {
+                new Triangle(new Point3(0, 0, 0), new Point3(1, 0, 0), new Point3(1, 1, 0)),
+                new Triangle(new Point3(0, 0, 0), new Point3(1, 1, 0), new Point3(0, 1, 0)),
+                new Triangle(new Point3(0, 0, 0), new Point3(0, 1, 0), new Point3(-1, 1, 0)) };
+            Assert.Equal(3, Triangle.OrderTriangles(fan).Count);
+        }
+
+        [Fact]
         public void Bounds_UnionAndOrientation() {
             var a = new Bounds2D { Xmin = 0, Xmax = 4, Ymin = 0, Ymax = 1 };
             var b = new Bounds2D { Xmin = -1, Xmax = 1, Ymin = 2, Ymax = 9 };
