@@ -78,12 +78,12 @@ namespace SVGCREA {
 
         /// <summary>
         /// A text at p, aligned to it, turned by angle degrees (or upright with vertical), of size
-        /// times FontSize(), moved along its direction by gap.
+        /// times FontSize(), moved along its direction by gap. Bottom hangs the text below p.
         /// </summary>
         public SvgText TextV2(string text, PointF p, eHorAlign hor, eVerAlign ver, float angle, float gap, float size, bool vertical = false) {
             Xform(ref p);
             float fs = FontSize() * size;
-            float y = p.Y + (ver == eVerAlign.Center ? fs * 0.35f : ver == eVerAlign.Bottom ? -fs * 0.2f : 0);
+            float y = p.Y + (ver == eVerAlign.Center ? fs * 0.35f : ver == eVerAlign.Bottom ? fs * 0.8f : 0);
             var t = new SvgText(text) {
                 X = new SvgUnitCollection { p.X + gap },
                 Y = new SvgUnitCollection { y },
@@ -123,11 +123,16 @@ namespace SVGCREA {
             return "_" + postfix + id;
         }
 
-        /// <summary>A rectangle path around the text, added to the layer, to paint behind it.</summary>
+        /// <summary>
+        /// A rectangle path around the text, added to the layer, to paint behind it; it takes the
+        /// transforms of the blocks that hold the text, so it lies where the text is drawn.
+        /// </summary>
         public SvgPath TextBox(SvgText text) {
             RectangleF r = text.Bounds;
             r.Inflate(2, 2);
-            var box = new SvgPath();
+            var box = new SvgPath { Transforms = new SvgTransformCollection() };
+            foreach (SvgElement block in text.Parents.Where(e => e != this).Reverse())
+                foreach (SvgTransform t in block.Transforms ?? new SvgTransformCollection()) box.Transforms.Add((SvgTransform)t.Clone());
             PathBuilder.Reset(box, 0, new Vector(r.Left, r.Top), new Vector(r.Right, r.Top), new Vector(r.Right, r.Bottom), new Vector(r.Left, r.Bottom));
             PathBuilder.Close(box);
             Apply(box);

@@ -877,6 +877,7 @@ namespace WelroTix {
             // The original files are listed first; after converting, the list is replaced by the
             // converted files, if there are any.
             InitLBItems(grp);//ld it first without converting
+            TecConverter.files.Clear();
             if (grp.Count == 0) {
                 MsgBox.Show("There are no tec files to convert!");
                 return;

@@ -83,6 +83,12 @@ namespace WelroTix.Tests
                 var items = Field<ListBox>(f, "tecfiles").Items.Cast<LandaTro.CarpFile>().Select(c => Path.GetFileName(c.FilewPath())).ToList();
                 Assert.Contains("c1.pxml", items);
                 Assert.Contains("c2.pxml", items);
+                // A second folder replaces the list.
+                string other = Path.Combine(dir, "other");
+                Directory.CreateDirectory(other);
+                File.Copy(Path.Combine(dir, "c1.tec"), Path.Combine(other, "c9.tec"));
+                Call(f, "ConvertFolder", other);
+                Assert.Equal(2, Field<ListBox>(f, "tecfiles").Items.Count);
             }));
         }
 
