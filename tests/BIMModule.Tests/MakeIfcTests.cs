@@ -7,10 +7,14 @@ using netDxf.Entities;
 using netDxf.Tables;
 using Xbim.Ifc;
 using Xbim.Ifc4.GeometricModelResource;
+using Xbim.Ifc4.GeometryResource;
+using Xbim.Ifc4.ProfileResource;
+using Xbim.Ifc4.TopologyResource;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.ProductExtension;
 using Xbim.Ifc4.SharedBldgElements;
 using Xunit;
+using G = Geometry;
 
 namespace BIMModule.Tests
 {
@@ -38,41 +42,46 @@ namespace BIMModule.Tests
 
         static object[] Plane(double z) => new object[] { "D_PtX", 0.0, "D_PtY", 0.0, "D_PtZ", z, "D_NX", 0.0, "D_NY", 0.0, "D_NZ", 1.0 };
 
+        static G.Vector3 V(IIfcCartesianPoint p) => new G.Vector3(p.X, p.Y, p.Z);
+        static G.Vector3 V(IIfcDirection d) => new G.Vector3(d.X, d.Y, d.Z);
+
         /// <summary>
         /// Storeys EG (stage 0) and OG1 (stage 1): on EG a wall 5 m long with a window and a beam
-        /// lying in it; on OG1 an extrusion and the common volume of two extrusions.
+        /// lying in it; on OG1 an extrusion and the common volume of two extrusions. unitMM is the
+        /// drawing unit in millimetres; the lengths are drawn in it.
         /// </summary>
-        string MakeDrawing()
+        string MakeDrawing(int unitMM = 1000)
         {
             Directory.CreateDirectory(dir);
+            double k = 1000.0 / unitMM;
             var doc = new DxfDocument();
             var settings = new Circle { Radius = 1 };
-            settings.XData.Add(X("SETTINGS", "UNIT", "1000", "BOTTOM", "0", "NAME", "EG", "NAME", "OG1"));
+            settings.XData.Add(X("SETTINGS", "UNIT", unitMM.ToString(), "BOTTOM", "0", "NAME", "EG", "NAME", "OG1"));
             doc.Entities.Add(settings);
 
-            var window = Rect("HOLES", 1, -0.1, 2, 0.1, true);
-            window.XData.Add(X("HOLE", "LEVEL", 1.0, "HEIGHT", 1.2));
+            var window = Rect("HOLES", 1 * k, -0.1 * k, 2 * k, 0.1 * k, true);
+            window.XData.Add(X("HOLE", "LEVEL", 1.0 * k, "HEIGHT", 1.2 * k));
             doc.Entities.Add(window);
-            var wall = Rect("WALL_BOTTOM", 0, -0.1, 5, 0.1);
-            wall.XData.Add(X("PLANES", Plane(0).Concat(Plane(3)).ToArray()));
+            var wall = Rect("WALL_BOTTOM", 0, -0.1 * k, 5 * k, 0.1 * k);
+            wall.XData.Add(X("PLANES", Plane(0).Concat(Plane(3 * k)).ToArray()));
             wall.XData.Add(X("WALL", "STAGE", "0", "-", "-", "O_HOLE", window.Handle));
             doc.Entities.Add(wall);
 
-            var beam = new netDxf.Entities.Line(new Vector3(0.5, 0, 2.7), new Vector3(4.5, 0, 2.7));
-            beam.XData.Add(X("BEAM", "STAGE", "0", "WIDTH", 0.3, "HEIGHT", 0.4));
+            var beam = new netDxf.Entities.Line(new Vector3(0.5 * k, 0, 2.7 * k), new Vector3(4.5 * k, 0, 2.7 * k));
+            beam.XData.Add(X("BEAM", "STAGE", "0", "WIDTH", 0.3 * k, "HEIGHT", 0.4 * k));
             doc.Entities.Add(beam);
 
-            var extrusion = Rect("EXTRUDE", 0, 0, 2, 1);
-            extrusion.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 3.0));
+            var extrusion = Rect("EXTRUDE", 0, 0, 2 * k, 1 * k);
+            extrusion.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 3.0 * k));
             doc.Entities.Add(extrusion);
-            var cutter = Rect("CUTTERS", 5, 5, 6, 8);
-            cutter.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 2.0));
+            var cutter = Rect("CUTTERS", 5 * k, 5 * k, 6 * k, 8 * k);
+            cutter.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 2.0 * k));
             doc.Entities.Add(cutter);
-            var composite = Rect("EXTRUDE", 5, 5, 7, 6);
-            composite.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 3.0, "O_cutter", cutter.Handle));
+            var composite = Rect("EXTRUDE", 5 * k, 5 * k, 7 * k, 6 * k);
+            composite.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 3.0 * k, "O_cutter", cutter.Handle));
             doc.Entities.Add(composite);
 
-            string path = Path.Combine(dir, "in.dxf");
+            string path = Path.Combine(dir, "in" + unitMM + ".dxf");
             Assert.True(doc.Save(path));
             return path;
         }
@@ -109,6 +118,43 @@ namespace BIMModule.Tests
             var voids = model.Instances.OfType<IIfcRelVoidsElement>().Where(r => r.RelatingBuildingElement == wall).ToList();
             Assert.Equal(2, voids.Count);
             Assert.All(voids, v => Assert.IsType<IfcOpeningElement>(v.RelatedOpeningElement));
+        }
+    
+        [Fact]
+        public void Execute_ScalesTheDrawingUnit_PlacesExtrusionsAsDrawn_ClosesBrepsOutward()
+        {
+            IfcStore Make(int unitMM)
+            {
+                string output = Path.Combine(dir, "out" + unitMM + ".ifc");
+                Assert.True(IfcExporter.Execute(MakeDrawing(unitMM), output));
+                return IfcStore.Open(output);
+            }
+            using var metres = Make(1000);
+            using var millimetres = Make(1);
+            double[] Lengths(IfcStore m) => m.Instances.OfType<IfcCartesianPoint>().SelectMany(p => new[] { p.X, p.Y, p.Z })
+                .Concat(m.Instances.OfType<IfcExtrudedAreaSolid>().Select(e => (double)e.Depth)).ToArray();
+            Assert.Equal(Lengths(metres), Lengths(millimetres), (a, b) => Math.Abs(a - b) < 1e-9);
+
+            // The extrusion drawn at x 0..2, y 0..1.
+            var solid = (IfcExtrudedAreaSolid)metres.Instances.OfType<IfcSlab>().Single().Representation.Representations[0].Items[0];
+            var profile = (IfcPolyline)((IfcCompositeCurve)((IfcArbitraryClosedProfileDef)solid.SweptArea).OuterCurve).Segments[0].ParentCurve;
+            G.Vector3 x = V(solid.Position.RefDirection), y = G.Vector3.Cross(V(solid.Position.Axis), x);
+            var placed = profile.Points.Select(p => V(solid.Position.Location) + x * p.X + y * p.Y).ToList();
+            Assert.Equal((0.0, 2.0, 0.0, 1.0), (Math.Round(placed.Min(p => p.X), 9), Math.Round(placed.Max(p => p.X), 9), Math.Round(placed.Min(p => p.Y), 9), Math.Round(placed.Max(p => p.Y), 9)));
+
+            // Each edge of a faceted brep is used once in each direction, and the faces enclose a
+            // positive volume (they point outwards).
+            var breps = metres.Instances.OfType<IfcFacetedBrep>().ToList();
+            Assert.NotEmpty(breps);
+            foreach (var brep in breps)
+            {
+                var loops = brep.Outer.CfsFaces.Select(f => ((IfcPolyLoop)f.Bounds[0].Bound).Polygon).ToList();
+                var edges = loops.SelectMany(l => l.Select((p, i) => (p.EntityLabel, l[(i + 1) % l.Count].EntityLabel))).ToList();
+                Assert.Equal(edges.Count, edges.Distinct().Count());
+                Assert.All(edges, e => Assert.Contains((e.Item2, e.Item1), edges));
+                double volume = loops.Sum(l => G.Vector3.Dot(V(l[0]), G.Vector3.Cross(V(l[1]), V(l[2])))) / 6;
+                Assert.True(volume > 0);
+            }
         }
     }
 }

@@ -839,8 +839,8 @@ namespace BIMModule.Helpers
                 int idx3 = triangle.Indices[2] - 1;
                 var ifcPoly = model.Instances.New<IfcPolyLoop>();
                 ifcPoly.Polygon.Add(ifcVertexList[idx1]);
-                ifcPoly.Polygon.Add(ifcVertexList[idx2]);
                 ifcPoly.Polygon.Add(ifcVertexList[idx3]);
+                ifcPoly.Polygon.Add(ifcVertexList[idx2]);
                 ifcPolyLoops.Add(ifcPoly);
             }
 

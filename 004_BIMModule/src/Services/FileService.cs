@@ -437,6 +437,8 @@ namespace BIMModule.Services
                                 AddPropertySetIfc2x3(model, propertySet, ifc2x3Object);
                             else if (entity is IfcObjectDefinition ifc4Object)
                                 AddPropertySetIfc4(model, propertySet, ifc4Object);
+                            // Written back into the opened file, the set is now the file's own.
+                            if (sourceFile == targetFile) propertySet.Source = XbimProperty.PropertySource.IFCFile;
                         }
                     }
                     txn.Commit();

@@ -141,6 +141,7 @@ public class MenuController
 
         if (_fileService.RecentFiles.Any())
         {
+            _mnuRecentFiles.IsEnabled = true;
             // At most eight recent entries are listed. For example, 12 stored files give 8 items,
             // and 3 stored files give 3.
             int max = _fileService.RecentFiles.Count < 8 ? _fileService.RecentFiles.Count : 8;

@@ -14,7 +14,7 @@ namespace BIMModule.Models.CADModels
     /// <summary>
     /// A beam along a DXF line: its axis runs from StartPoint to EndPoint, its cross-section is a
     /// rectangle centred on the axis. The BEAM XData holds the stage (record 1), the width (3) and
-    /// the height (5) in drawing units; COLOR and PROPS XData as for the other objects.
+    /// the height (5) in drawing units.
     /// IfcExporter extrudes BaseContour2D by Depth along Normal from Position.
     /// </summary>
     public class CADBeam : CADObject
@@ -31,15 +31,13 @@ namespace BIMModule.Models.CADModels
         public double Width { get; private set; }
         public double Height { get; private set; }
 
-        public CADBeam(Point3 startPoint, Point3 endPoint, double width, double height, string stage, ObraNexMaterialColor color, List<Dictionary<string, dynamic>> properties)
+        public CADBeam(Point3 startPoint, Point3 endPoint, double width, double height, string stage)
         {
             StartPoint = startPoint;
             EndPoint = endPoint;
             Width = width;
             Height = height;
             Stage = stage;
-            Color = color;
-            Properties = properties;
             ScaleToDistanceUnit();
             // The profile lies in the plane across the beam: local X across, local Y up.
             BaseContour2D = new List<Point3>
@@ -54,15 +52,12 @@ namespace BIMModule.Models.CADModels
         public static CADBeam FromDxf(netDxf.Entities.Line line)
         {
             var beamXdata = line.XData.Values.First(p => p.ApplicationRegistry.Name.Equals("BEAM"));
-            var colorXdata = line.XData.Values.FirstOrDefault(p => p.ApplicationRegistry.Name.Equals("COLOR"));
             return new CADBeam(
                 new Point3(line.StartPoint.X, line.StartPoint.Y, line.StartPoint.Z),
                 new Point3(line.EndPoint.X, line.EndPoint.Y, line.EndPoint.Z),
                 (double)beamXdata.XDataRecord[3].Value,
                 (double)beamXdata.XDataRecord[5].Value,
-                beamXdata.XDataRecord[1].Value.ToString(),
-                colorXdata == null ? null : GetMatColor(colorXdata),
-                GetProperties(line));
+                beamXdata.XDataRecord[1].Value.ToString());
         }
 
         /// <summary>IfcExporter.CreateBeam builds the beam's solid from its data.</summary>
@@ -72,7 +67,7 @@ namespace BIMModule.Models.CADModels
 
         protected override void ScaleToDistanceUnit()
         {
-            double scaleFactor = 1000 / IfcExporter.Settings.DistanceUnitMM;
+            double scaleFactor = IfcExporter.Settings.DistanceUnitMM / 1000.0;
             StartPoint = StartPoint * scaleFactor;
             EndPoint = EndPoint * scaleFactor;
             Width *= scaleFactor;

@@ -34,9 +34,7 @@ namespace BIMModule.Models.CADModels
                 Body1 = body1,
                 Body2 = CADExtrudeable.FromDxf(cutter, dxf),
                 BaseContour2D = body1.BaseContour2D,
-                Stage = body1.Stage,
-                Color = body1.Color,
-                Properties = body1.Properties
+                Stage = body1.Stage
             };
         }
 

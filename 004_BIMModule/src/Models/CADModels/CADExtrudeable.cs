@@ -52,8 +52,7 @@ namespace BIMModule.Models.CADModels
                 Depth = (double)extrudeXdata.XDataRecord[3].Value,
                 ExtDir = plane.Normal,
                 Elevation = plane.D,
-                Color = colorXdata == null ? null : GetMatColor(colorXdata),
-                Properties = GetProperties(line)
+                Color = colorXdata == null ? null : GetMatColor(colorXdata)
             };
             extrudeable.ScaleToDistanceUnit();
             return extrudeable;
@@ -61,12 +60,12 @@ namespace BIMModule.Models.CADModels
 
         public override void CreateGeometry(IfcStore model)
         {
-            Geometry = IfcExporter.CreateExtrudedAreaSolid(model, BaseContour2D, Depth, ExtDir, ExtDir.GetPerpendicularVector().Normalized(), Elevation, 0, Color);
+            Geometry = IfcExporter.CreateExtrudedAreaSolid(model, BaseContour2D, Depth, ExtDir, Vector3.Cross(ExtDir.GetPerpendicularVector(), ExtDir).Normalized(), Elevation, 0, Color);
         }
 
         protected override void ScaleToDistanceUnit()
         {
-            double scaleFactor = 1000 / IfcExporter.Settings.DistanceUnitMM;
+            double scaleFactor = IfcExporter.Settings.DistanceUnitMM / 1000.0;
             for (int i = 0; i < BaseContour2D.Count; i++)
                 BaseContour2D[i] = BaseContour2D[i] * scaleFactor;
             Depth *= scaleFactor;

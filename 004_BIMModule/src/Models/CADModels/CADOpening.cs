@@ -76,7 +76,7 @@ namespace BIMModule.Models.CADModels
 
         protected override void ScaleToDistanceUnit()
         {
-            double scaleFactor = 1000 / IfcExporter.Settings.DistanceUnitMM;
+            double scaleFactor = IfcExporter.Settings.DistanceUnitMM / 1000.0;
 
             base.ScaleToDistanceUnit();
 
@@ -102,7 +102,7 @@ namespace BIMModule.Models.CADModels
             double x = (double)openingPointsXdata.XDataRecord[1].Value;
             double z = (double)openingPointsXdata.XDataRecord[3].Value;
 
-            return new CADOpening(contour, z, x * (1000 / IfcExporter.Settings.DistanceUnitMM), stage, openingType);
+            return new CADOpening(contour, z, x * (IfcExporter.Settings.DistanceUnitMM / 1000.0), stage, openingType);
         }
 
         public override void CreateGeometry(IfcStore model)

@@ -69,7 +69,7 @@ namespace BIMModule.Models.CADModels
 
         protected override void ScaleToDistanceUnit()
         {
-            double scaleFactor = 1000 / IfcExporter.Settings.DistanceUnitMM;
+            double scaleFactor = IfcExporter.Settings.DistanceUnitMM / 1000.0;
             for (int i = 0; i < TopContour2D.Count; i++)
             {
                 TopContour2D[i] = TopContour2D[i] * scaleFactor;

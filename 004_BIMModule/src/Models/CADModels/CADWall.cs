@@ -225,7 +225,7 @@ namespace BIMModule.Models.CADModels
 
         protected override void ScaleToDistanceUnit()
         {
-            double scaleFactor = 1000 / IfcExporter.Settings.DistanceUnitMM;
+            double scaleFactor = IfcExporter.Settings.DistanceUnitMM / 1000.0;
             // Loops over the top contour count and indexes the base contour with it, so the two
             // lists must be the same length.
             for (int i = 0; i < TopContour2D.Count; i++)

@@ -113,7 +113,7 @@ public class BuildingStorey : IfcNode
     public Geometry.Plane GetCenterCutPlane(DrawableIfcNode obj)
     {
         // Mid-height of the element, e.g. Zmin 0.9 and height 1.2 gives a plane at 1.5.
-        return new Geometry.Plane(Geometry.Vector3.Up(), obj.Bounds.Zmin + obj.Bounds.GetHeight() / 2d);
+        return new Geometry.Plane(Geometry.Vector3.Up(), obj.Bounds.Zmin + obj.Bounds.GetSizeZ() / 2d);
     }
 
 
