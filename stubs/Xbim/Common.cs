@@ -68,11 +68,31 @@ namespace Xbim.Common {
     /// <summary>A list that is an entity's aggregate attribute.</summary>
     public class ItemSet<T> : List<T>, IItemSet<T> { }
 
+    /// <summary>
+    /// The STEP attributes that an entity type adds to its supertype's, in the schema's order; a
+    /// name is the property that holds the attribute, "*" a derived one. An attribute with no
+    /// property is kept as read.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    internal sealed class StepAttribute : Attribute {
+        public string[] Names { get; }
+        public StepAttribute(params string[] names) { Names = names; }
+    }
+
     /// <summary>Base of every entity of the stand-in.</summary>
     public abstract class PersistEntity : IPersistEntity {
         public int EntityLabel { get; internal set; }
         public IModel Model { get; internal set; }
-        public ExpressType ExpressType => new ExpressType(GetType().Name.ToUpperInvariant());
+        public virtual ExpressType ExpressType => new ExpressType(GetType().Name.ToUpperInvariant());
+        /// <summary>Attributes read from a file that no property holds, by position.</summary>
+        internal Dictionary<int, object> Unread;
+    }
+
+    /// <summary>An entity of a type the stand-in has no class for, kept as read.</summary>
+    public sealed class RawEntity : PersistEntity {
+        internal string Name;
+        internal List<object> Args = new List<object>();
+        public override ExpressType ExpressType => new ExpressType(Name);
     }
 
     /// <summary>The entities of a model by label.</summary>
@@ -90,6 +110,8 @@ namespace Xbim.Common {
         public T New<T>(Action<T> init = null) where T : IPersistEntity {
             T entity = (T)Activator.CreateInstance(typeof(T), true);
             Add((PersistEntity)(object)entity, NextLabel);
+            if (entity is Xbim.Ifc4.Kernel.IfcRoot root) root.OwnerHistory = (model as Xbim.Ifc.IfcStore)?.DefaultOwnerHistory();
+            if (entity is Xbim.Ifc2x3.Kernel.IfcRoot root2x3) root2x3.OwnerHistory = (model as Xbim.Ifc.IfcStore)?.DefaultOwnerHistory();
             init?.Invoke(entity);
             return entity;
         }

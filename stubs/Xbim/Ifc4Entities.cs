@@ -1,6 +1,7 @@
 // Stand-in for the Xbim toolkit (see Common.cs): the IFC4 entity classes that this project creates
-// (with Instances.New) and reads, each implementing the interface it is read through. Inverse
-// relations (containment, decomposition, properties, associations) are looked up in the model.
+// (with Instances.New) and reads, each implementing the interface it is read through, with its STEP
+// attributes in IFC4's order ([Step]). Inverse relations (containment, decomposition, properties,
+// associations) are looked up in the model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,13 +20,16 @@ using Xbim.Ifc4.PropertyResource;
 using Xbim.Ifc4.RepresentationResource;
 using Xbim.Ifc4.TopologyResource;
 using Xbim.Ifc4.UtilityResource;
+using Xbim.Ifc4.ActorResource;
 
 namespace Xbim.Ifc4.Kernel {
     public interface IfcDefinitionSelect : IIfcDefinitionSelect { }
     public interface IfcPropertySetDefinitionSelect : IIfcPropertySetDefinitionSelect { }
 
+    [Step("GlobalId", "OwnerHistory", "Name", "Description")]
     public abstract class IfcRoot : PersistEntity, IIfcRoot {
         public IfcGloballyUniqueId GlobalId { get; set; } = Guid.NewGuid();
+        public IfcOwnerHistory OwnerHistory { get; set; }
         public IfcLabel? Name { get; set; }
         public IfcText? Description { get; set; }
 
@@ -37,12 +41,14 @@ namespace Xbim.Ifc4.Kernel {
         public IEnumerable<IIfcRelAssociates> HasAssociations => Find<IIfcRelAssociates>(r => r.RelatedObjects.Contains(this));
     }
 
+    [Step("ObjectType")]
     public abstract class IfcObject : IfcObjectDefinition, IIfcObject {
         public IfcLabel? ObjectType { get; set; }
         public IEnumerable<IIfcRelDefinesByProperties> IsDefinedBy => Find<IfcRelDefinesByProperties>(r => r.RelatedObjects.Contains(this));
         public IEnumerable<IIfcRelDefinesByType> IsTypedBy => Enumerable.Empty<IIfcRelDefinesByType>();
     }
 
+    [Step("ObjectPlacement", "Representation")]
     public abstract class IfcProduct : IfcObject, IIfcProduct {
         public IfcObjectPlacement ObjectPlacement { get; set; }
         public IfcProductRepresentation Representation { get; set; }
@@ -50,18 +56,21 @@ namespace Xbim.Ifc4.Kernel {
         public IIfcSpatialElement IsContainedIn => Find<IfcRelContainedInSpatialStructure>(r => r.RelatedElements.Contains(this)).FirstOrDefault()?.RelatingStructure;
     }
 
+    [Step("ObjectType", "LongName", "Phase", "RepresentationContexts", "UnitsInContext")]
     public class IfcProject : IfcObjectDefinition {
+        public IfcLabel? ObjectType { get; set; }
         public IfcLabel? LongName { get; set; }
+        public IItemSet<IfcRepresentationContext> RepresentationContexts { get; } = new ItemSet<IfcRepresentationContext>();
         public IfcUnitAssignment UnitsInContext { get; set; }
 
         /// <summary>SI units with the length in millimetres, and the model's 3D context.</summary>
         public void Initialize(ProjectUnits units) {
-            Model.Instances.New<IfcGeometricRepresentationContext>(c => {
+            RepresentationContexts.Add(Model.Instances.New<IfcGeometricRepresentationContext>(c => {
                 c.ContextType = "Model";
                 c.CoordinateSpaceDimension = 3;
                 c.Precision = 1e-5;
                 c.WorldCoordinateSystem = Model.Instances.New<IfcAxis2Placement3D>(a => a.Location = Model.Instances.New<IfcCartesianPoint>(p => p.SetXYZ(0, 0, 0)));
-            });
+            }));
             UnitsInContext = Model.Instances.New<IfcUnitAssignment>();
             UnitsInContext.Units.Add(Model.Instances.New<IfcSIUnit>(u => { u.UnitType = IfcUnitEnum.LENGTHUNIT; u.Prefix = IfcSIPrefix.MILLI; u.Name = IfcSIUnitName.METRE; }));
             UnitsInContext.Units.Add(Model.Instances.New<IfcSIUnit>(u => { u.UnitType = IfcUnitEnum.AREAUNIT; u.Name = IfcSIUnitName.SQUARE_METRE; }));
@@ -75,6 +84,7 @@ namespace Xbim.Ifc4.Kernel {
         }
     }
 
+    [Step("HasProperties")]
     public class IfcPropertySet : IfcRoot, IIfcPropertySet, IfcPropertySetDefinitionSelect {
         public IItemSet<IfcProperty> HasProperties { get; } = new ItemSet<IfcProperty>();
         IItemSet<IIfcProperty> IIfcPropertySet.HasProperties => new ItemSetView<IfcProperty, IIfcProperty>(HasProperties);
@@ -82,12 +92,14 @@ namespace Xbim.Ifc4.Kernel {
 
     public abstract class IfcRelationship : IfcRoot { }
 
+    [Step("RelatedObjects", "RelatingPropertyDefinition")]
     public class IfcRelDefinesByProperties : IfcRelationship, IIfcRelDefinesByProperties {
         public IItemSet<IfcObjectDefinition> RelatedObjects { get; } = new ItemSet<IfcObjectDefinition>();
         public IfcPropertySetDefinitionSelect RelatingPropertyDefinition { get; set; }
         IIfcPropertySetDefinitionSelect IIfcRelDefinesByProperties.RelatingPropertyDefinition => RelatingPropertyDefinition;
     }
 
+    [Step("RelatingObject", "RelatedObjects")]
     public class IfcRelAggregates : IfcRelationship, IIfcRelAggregates {
         public IfcObjectDefinition RelatingObject { get; set; }
         public IItemSet<IfcObjectDefinition> RelatedObjects { get; } = new ItemSet<IfcObjectDefinition>();
@@ -96,18 +108,22 @@ namespace Xbim.Ifc4.Kernel {
 }
 
 namespace Xbim.Ifc4.ProductExtension {
+    [Step("Tag")]
     public abstract class IfcElement : IfcProduct, IIfcElement {
         public IfcIdentifier? Tag { get; set; }
     }
 
     public abstract class IfcFeatureElementSubtraction : IfcElement, IIfcFeatureElementSubtraction { }
 
+    [Step("PredefinedType")]
     public class IfcOpeningElement : IfcFeatureElementSubtraction { }
 
+    [Step("LongName")]
     public abstract class IfcSpatialElement : IfcProduct, IIfcSpatialElement {
         public IfcLabel? LongName { get; set; }
     }
 
+    [Step("CompositionType")]
     public abstract class IfcSpatialStructureElement : IfcSpatialElement {
         public IfcElementCompositionEnum? CompositionType { get; set; }
 
@@ -119,15 +135,22 @@ namespace Xbim.Ifc4.ProductExtension {
         }
     }
 
+    [Step("RefLatitude", "RefLongitude", "RefElevation", "LandTitleNumber", "SiteAddress")]
+    public class IfcSite : IfcSpatialStructureElement { }
+
+    [Step("ElevationOfRefHeight", "ElevationOfTerrain", "BuildingAddress")]
     public class IfcBuilding : IfcSpatialStructureElement { }
 
+    [Step("Elevation")]
     public class IfcBuildingStorey : IfcSpatialStructureElement, IIfcBuildingStorey { }
 
+    [Step("RelatedElements", "RelatingStructure")]
     public class IfcRelContainedInSpatialStructure : IfcRelationship {
         public IItemSet<IfcProduct> RelatedElements { get; } = new ItemSet<IfcProduct>();
         public IfcSpatialElement RelatingStructure { get; set; }
     }
 
+    [Step("RelatedObjects", "RelatingMaterial")]
     public class IfcRelAssociatesMaterial : IfcRelationship, IIfcRelAssociatesMaterial {
         public IItemSet<IfcDefinitionSelect> RelatedObjects { get; } = new ItemSet<IfcDefinitionSelect>();
         public IfcMaterialSelect RelatingMaterial { get; set; }
@@ -135,6 +158,7 @@ namespace Xbim.Ifc4.ProductExtension {
         IIfcMaterialSelect IIfcRelAssociatesMaterial.RelatingMaterial => RelatingMaterial;
     }
 
+    [Step("RelatingBuildingElement", "RelatedOpeningElement")]
     public class IfcRelVoidsElement : IfcRelationship, IIfcRelVoidsElement {
         public IfcElement RelatingBuildingElement { get; set; }
         public IfcFeatureElementSubtraction RelatedOpeningElement { get; set; }
@@ -144,26 +168,44 @@ namespace Xbim.Ifc4.ProductExtension {
 }
 
 namespace Xbim.Ifc4.SharedBldgElements {
+    [Step("PredefinedType")]
     public class IfcWall : IfcElement, IIfcWall {
         public IfcWallTypeEnum? PredefinedType { get; set; }
     }
 
     public class IfcWallStandardCase : IfcWall { }
 
+    [Step("PredefinedType")]
     public class IfcSlab : IfcElement, IIfcSlab {
         public IfcSlabTypeEnum? PredefinedType { get; set; }
     }
 
+    [Step("PredefinedType")]
     public class IfcBeam : IfcElement, IIfcBeam {
         public IfcBeamTypeEnum? PredefinedType { get; set; }
     }
 
     public class IfcBeamStandardCase : IfcBeam { }
+
+    [Step("PredefinedType")]
+    public class IfcColumn : IfcElement, IIfcColumn { }
+
+    [Step("PredefinedType")]
+    public class IfcBuildingElementProxy : IfcElement, IIfcBuildingElementProxy { }
+}
+
+namespace Xbim.Ifc4.StructuralElementsDomain {
+    [Step("SteelGrade", "NominalDiameter", "CrossSectionArea", "BarLength", "PredefinedType", "BarSurface")]
+    public class IfcReinforcingBar : IfcElement, IIfcReinforcingBar {
+        public IfcPositiveLengthMeasure? NominalDiameter { get; set; }
+        public IfcPositiveLengthMeasure? BarLength { get; set; }
+    }
 }
 
 namespace Xbim.Ifc4.GeometricConstraintResource {
     public abstract class IfcObjectPlacement : PersistEntity { }
 
+    [Step("PlacementRelTo", "RelativePlacement")]
     public class IfcLocalPlacement : IfcObjectPlacement {
         public IfcObjectPlacement PlacementRelTo { get; set; }
         public IfcAxis2Placement RelativePlacement { get; set; }
@@ -177,19 +219,23 @@ namespace Xbim.Ifc4.GeometryResource {
 
     public abstract class IfcGeometricRepresentationItem : IfcRepresentationItem { }
 
+    [Step("Location")]
     public abstract class IfcPlacement : IfcGeometricRepresentationItem {
         public IfcCartesianPoint Location { get; set; }
     }
 
+    [Step("Axis", "RefDirection")]
     public class IfcAxis2Placement3D : IfcPlacement, IfcAxis2Placement {
         public IfcDirection Axis { get; set; }
         public IfcDirection RefDirection { get; set; }
     }
 
+    [Step("RefDirection")]
     public class IfcAxis2Placement2D : IfcPlacement, IfcAxis2Placement {
         public IfcDirection RefDirection { get; set; }
     }
 
+    [Step("Coordinates")]
     public class IfcCartesianPoint : IfcGeometricRepresentationItem, IIfcCartesianPoint {
         public IItemSet<IfcLengthMeasure> Coordinates { get; } = new ItemSet<IfcLengthMeasure>();
         public double X => Coordinates.Count > 0 ? Coordinates[0] : 0;
@@ -208,6 +254,7 @@ namespace Xbim.Ifc4.GeometryResource {
         }
     }
 
+    [Step("DirectionRatios")]
     public class IfcDirection : IfcGeometricRepresentationItem, IIfcDirection {
         public IItemSet<double> DirectionRatios { get; } = new ItemSet<double>();
         public double X => DirectionRatios.Count > 0 ? DirectionRatios[0] : 0;
@@ -224,20 +271,78 @@ namespace Xbim.Ifc4.GeometryResource {
 
     public abstract class IfcCurve : IfcGeometricRepresentationItem, IIfcCurve { }
 
+    [Step("Points")]
     public class IfcPolyline : IfcCurve, IIfcPolyline {
         public IItemSet<IfcCartesianPoint> Points { get; } = new ItemSet<IfcCartesianPoint>();
         IItemSet<IIfcCartesianPoint> IIfcPolyline.Points => new ItemSetView<IfcCartesianPoint, IIfcCartesianPoint>(Points);
     }
 
+    [Step("Segments", "SelfIntersect")]
     public class IfcCompositeCurve : IfcCurve, IIfcCompositeCurve {
         public IItemSet<IfcCompositeCurveSegment> Segments { get; } = new ItemSet<IfcCompositeCurveSegment>();
+        public bool SelfIntersect { get; set; }
         IItemSet<IIfcCompositeCurveSegment> IIfcCompositeCurve.Segments => new ItemSetView<IfcCompositeCurveSegment, IIfcCompositeCurveSegment>(Segments);
     }
 
+    [Step("Transition", "SameSense", "ParentCurve")]
     public class IfcCompositeCurveSegment : IfcGeometricRepresentationItem, IIfcCompositeCurveSegment {
+        public IfcTransitionCode Transition { get; set; } = IfcTransitionCode.CONTINUOUS;
         public bool SameSense { get; set; } = true;
         public IfcCurve ParentCurve { get; set; }
         IIfcCurve IIfcCompositeCurveSegment.ParentCurve => ParentCurve;
+    }
+
+    [Step("BasisCurve", "Trim1", "Trim2", "SenseAgreement", "MasterRepresentation")]
+    public class IfcTrimmedCurve : IfcCurve, IIfcTrimmedCurve {
+        public IfcCurve BasisCurve { get; set; }
+        public IItemSet<IIfcTrimmingSelect> Trim1 { get; } = new ItemSet<IIfcTrimmingSelect>();
+        public IItemSet<IIfcTrimmingSelect> Trim2 { get; } = new ItemSet<IIfcTrimmingSelect>();
+        public IfcBoolean SenseAgreement { get; set; }
+        IIfcCurve IIfcTrimmedCurve.BasisCurve => BasisCurve;
+    }
+
+    [Step("Pnt", "Dir")]
+    public class IfcLine : IfcCurve, IIfcLine {
+        public IfcCartesianPoint Pnt { get; set; }
+        public IfcVector Dir { get; set; }
+        IIfcCartesianPoint IIfcLine.Pnt => Pnt;
+        IIfcVector IIfcLine.Dir => Dir;
+    }
+
+    [Step("Orientation", "Magnitude")]
+    public class IfcVector : IfcGeometricRepresentationItem, IIfcVector {
+        public IfcDirection Orientation { get; set; }
+        public IfcLengthMeasure Magnitude { get; set; }
+        IIfcDirection IIfcVector.Orientation => Orientation;
+    }
+
+    [Step("MappingOrigin", "MappedRepresentation")]
+    public class IfcRepresentationMap : PersistEntity, IIfcRepresentationMap {
+        public IfcAxis2Placement MappingOrigin { get; set; }
+        public IfcRepresentation MappedRepresentation { get; set; }
+        IIfcRepresentation IIfcRepresentationMap.MappedRepresentation => MappedRepresentation;
+    }
+
+    [Step("MappingSource", "MappingTarget")]
+    public class IfcMappedItem : IfcRepresentationItem, IIfcMappedItem {
+        public IfcRepresentationMap MappingSource { get; set; }
+        public IfcCartesianTransformationOperator MappingTarget { get; set; }
+        IIfcRepresentationMap IIfcMappedItem.MappingSource => MappingSource;
+        IIfcCartesianTransformationOperator IIfcMappedItem.MappingTarget => MappingTarget;
+    }
+
+    [Step("Axis1", "Axis2", "LocalOrigin", "Scale")]
+    public abstract class IfcCartesianTransformationOperator : IfcGeometricRepresentationItem, IIfcCartesianTransformationOperator {
+        public IfcDirection Axis1 { get; set; }
+        public IfcDirection Axis2 { get; set; }
+        public IfcCartesianPoint LocalOrigin { get; set; }
+        public double? Scale { get; set; }
+        IIfcCartesianPoint IIfcCartesianTransformationOperator.LocalOrigin => LocalOrigin;
+    }
+
+    [Step("Axis3")]
+    public class IfcCartesianTransformationOperator3D : IfcCartesianTransformationOperator {
+        public IfcDirection Axis3 { get; set; }
     }
 }
 
@@ -246,22 +351,33 @@ namespace Xbim.Ifc4.GeometricModelResource {
 
     public abstract class IfcSolidModel : IfcGeometricRepresentationItem, IfcBooleanOperand { }
 
+    [Step("SweptArea", "Position")]
     public abstract class IfcSweptAreaSolid : IfcSolidModel {
         public IfcProfileDef SweptArea { get; set; }
         public IfcAxis2Placement3D Position { get; set; }
     }
 
+    [Step("ExtrudedDirection", "Depth")]
     public class IfcExtrudedAreaSolid : IfcSweptAreaSolid {
         public IfcDirection ExtrudedDirection { get; set; }
         public IfcPositiveLengthMeasure Depth { get; set; }
     }
 
+    [Step("Outer")]
     public abstract class IfcManifoldSolidBrep : IfcSolidModel {
         public IfcClosedShell Outer { get; set; }
     }
 
     public class IfcFacetedBrep : IfcManifoldSolidBrep { }
 
+    [Step("Directrix", "Radius", "InnerRadius", "StartParam", "EndParam")]
+    public class IfcSweptDiskSolid : IfcSolidModel, IIfcSweptDiskSolid {
+        public IfcCurve Directrix { get; set; }
+        public IfcPositiveLengthMeasure Radius { get; set; }
+        IIfcCurve IIfcSweptDiskSolid.Directrix => Directrix;
+    }
+
+    [Step("Operator", "FirstOperand", "SecondOperand")]
     public class IfcBooleanResult : IfcGeometricRepresentationItem, IfcBooleanOperand {
         public IfcBooleanOperator Operator { get; set; }
         public IfcBooleanOperand FirstOperand { get; set; }
@@ -270,14 +386,17 @@ namespace Xbim.Ifc4.GeometricModelResource {
 }
 
 namespace Xbim.Ifc4.TopologyResource {
+    [Step("CfsFaces")]
     public class IfcClosedShell : PersistEntity {
         public IItemSet<IfcFace> CfsFaces { get; } = new ItemSet<IfcFace>();
     }
 
+    [Step("Bounds")]
     public class IfcFace : PersistEntity {
         public IItemSet<IfcFaceBound> Bounds { get; } = new ItemSet<IfcFaceBound>();
     }
 
+    [Step("Bound", "Orientation")]
     public class IfcFaceBound : PersistEntity {
         public IfcLoop Bound { get; set; }
         public IfcBoolean Orientation { get; set; }
@@ -285,34 +404,51 @@ namespace Xbim.Ifc4.TopologyResource {
 
     public abstract class IfcLoop : PersistEntity { }
 
+    [Step("Polygon")]
     public class IfcPolyLoop : IfcLoop {
         public IItemSet<IfcCartesianPoint> Polygon { get; } = new ItemSet<IfcCartesianPoint>();
     }
 }
 
 namespace Xbim.Ifc4.ProfileResource {
+    [Step("ProfileType", "ProfileName")]
     public abstract class IfcProfileDef : PersistEntity {
         public IfcProfileTypeEnum ProfileType { get; set; }
         public IfcLabel? ProfileName { get; set; }
     }
 
+    [Step("OuterCurve")]
     public class IfcArbitraryClosedProfileDef : IfcProfileDef {
         public IfcCurve OuterCurve { get; set; }
+    }
+
+    [Step("Position")]
+    public abstract class IfcParameterizedProfileDef : IfcProfileDef {
+        public IfcAxis2Placement2D Position { get; set; }
+    }
+
+    [Step("XDim", "YDim")]
+    public class IfcRectangleProfileDef : IfcParameterizedProfileDef {
+        public IfcPositiveLengthMeasure XDim { get; set; }
+        public IfcPositiveLengthMeasure YDim { get; set; }
     }
 }
 
 namespace Xbim.Ifc4.RepresentationResource {
+    [Step("ContextIdentifier", "ContextType")]
     public abstract class IfcRepresentationContext : PersistEntity {
         public IfcLabel? ContextIdentifier { get; set; }
         public IfcLabel? ContextType { get; set; }
     }
 
+    [Step("CoordinateSpaceDimension", "Precision", "WorldCoordinateSystem", "TrueNorth")]
     public class IfcGeometricRepresentationContext : IfcRepresentationContext {
         public IfcDimensionCount CoordinateSpaceDimension { get; set; }
         public double? Precision { get; set; }
         public IfcAxis2Placement WorldCoordinateSystem { get; set; }
     }
 
+    [Step("ContextOfItems", "RepresentationIdentifier", "RepresentationType", "Items")]
     public abstract class IfcRepresentation : PersistEntity, IIfcRepresentation, IfcLayeredItem {
         public IfcRepresentationContext ContextOfItems { get; set; }
         public IfcLabel? RepresentationIdentifier { get; set; }
@@ -323,6 +459,7 @@ namespace Xbim.Ifc4.RepresentationResource {
 
     public class IfcShapeRepresentation : IfcRepresentation, IIfcShapeRepresentation { }
 
+    [Step("Name", "Description", "Representations")]
     public abstract class IfcProductRepresentation : PersistEntity, IIfcProductRepresentation {
         public IItemSet<IfcRepresentation> Representations { get; } = new ItemSet<IfcRepresentation>();
         IItemSet<IIfcRepresentation> IIfcProductRepresentation.Representations => new ItemSetView<IfcRepresentation, IIfcRepresentation>(Representations);
@@ -334,22 +471,26 @@ namespace Xbim.Ifc4.RepresentationResource {
 namespace Xbim.Ifc4.MaterialResource {
     public interface IfcMaterialSelect : IIfcMaterialSelect { }
 
+    [Step("Name", "Description", "Category")]
     public class IfcMaterial : PersistEntity, IIfcMaterial, IfcMaterialSelect {
         public IfcLabel Name { get; set; }
     }
 
+    [Step("Material", "LayerThickness", "IsVentilated", "Name", "Description", "Category", "Priority")]
     public class IfcMaterialLayer : PersistEntity, IIfcMaterialLayer, IfcMaterialSelect {
         public IfcMaterial Material { get; set; }
         public IfcNonNegativeLengthMeasure LayerThickness { get; set; }
         IIfcMaterial IIfcMaterialLayer.Material => Material;
     }
 
+    [Step("MaterialLayers", "LayerSetName", "Description")]
     public class IfcMaterialLayerSet : PersistEntity, IIfcMaterialLayerSet, IfcMaterialSelect {
         public IItemSet<IfcMaterialLayer> MaterialLayers { get; } = new ItemSet<IfcMaterialLayer>();
         public IfcLabel? LayerSetName { get; set; }
         IItemSet<IIfcMaterialLayer> IIfcMaterialLayerSet.MaterialLayers => new ItemSetView<IfcMaterialLayer, IIfcMaterialLayer>(MaterialLayers);
     }
 
+    [Step("ForLayerSet", "LayerSetDirection", "DirectionSense", "OffsetFromReferenceLine", "ReferenceExtent")]
     public class IfcMaterialLayerSetUsage : PersistEntity, IIfcMaterialLayerSetUsage, IfcMaterialSelect {
         public IfcMaterialLayerSet ForLayerSet { get; set; }
         public IfcLayerSetDirectionEnum LayerSetDirection { get; set; }
@@ -362,12 +503,14 @@ namespace Xbim.Ifc4.MaterialResource {
 namespace Xbim.Ifc4.MeasureResource {
     public interface IfcUnit { }
 
+    [Step("*", "UnitType", "Prefix", "Name")]
     public class IfcSIUnit : PersistEntity, IfcUnit {
         public IfcUnitEnum UnitType { get; set; }
         public IfcSIPrefix? Prefix { get; set; }
         public IfcSIUnitName Name { get; set; }
     }
 
+    [Step("Units")]
     public class IfcUnitAssignment : PersistEntity {
         public IItemSet<IfcUnit> Units { get; } = new ItemSet<IfcUnit>();
     }
@@ -378,6 +521,7 @@ namespace Xbim.Ifc4.PresentationAppearanceResource {
     public interface IfcSurfaceStyleElementSelect : IIfcSurfaceStyleElementSelect { }
     public interface IfcColourOrFactor : IIfcColourOrFactor { }
 
+    [Step("Name", "Red", "Green", "Blue")]
     public class IfcColourRgb : PersistEntity, IIfcColourRgb, IfcColourOrFactor {
         public IfcLabel? Name { get; set; }
         public IfcNormalisedRatioMeasure Red { get; set; }
@@ -385,6 +529,7 @@ namespace Xbim.Ifc4.PresentationAppearanceResource {
         public IfcNormalisedRatioMeasure Blue { get; set; }
     }
 
+    [Step("Item", "Styles", "Name")]
     public class IfcStyledItem : IfcRepresentationItem, IIfcStyledItem {
         public IfcRepresentationItem Item { get; set; }
         public IItemSet<IfcStyleAssignmentSelect> Styles { get; } = new ItemSet<IfcStyleAssignmentSelect>();
@@ -393,6 +538,7 @@ namespace Xbim.Ifc4.PresentationAppearanceResource {
         IItemSet<IIfcStyleAssignmentSelect> IIfcStyledItem.Styles => new ItemSetView<IfcStyleAssignmentSelect, IIfcStyleAssignmentSelect>(Styles);
     }
 
+    [Step("Name", "Side", "Styles")]
     public class IfcSurfaceStyle : PersistEntity, IIfcSurfaceStyle, IfcStyleAssignmentSelect {
         public IfcLabel? Name { get; set; }
         public IfcSurfaceSide Side { get; set; }
@@ -400,14 +546,17 @@ namespace Xbim.Ifc4.PresentationAppearanceResource {
         IItemSet<IIfcSurfaceStyleElementSelect> IIfcSurfaceStyle.Styles => new ItemSetView<IfcSurfaceStyleElementSelect, IIfcSurfaceStyleElementSelect>(Styles);
     }
 
+    [Step("SurfaceColour", "Transparency")]
     public class IfcSurfaceStyleShading : PersistEntity, IIfcSurfaceStyleShading, IfcSurfaceStyleElementSelect {
         public IfcColourRgb SurfaceColour { get; set; }
         public IfcNormalisedRatioMeasure? Transparency { get; set; }
         IIfcColourRgb IIfcSurfaceStyleShading.SurfaceColour => SurfaceColour;
     }
 
+    [Step("DiffuseColour", "TransmissionColour", "DiffuseTransmissionColour", "ReflectionColour", "SpecularColour", "SpecularHighlight", "ReflectanceMethod")]
     public class IfcSurfaceStyleRendering : IfcSurfaceStyleShading, IIfcSurfaceStyleRendering {
         public IfcColourOrFactor DiffuseColour { get; set; }
+        public IfcReflectanceMethodEnum ReflectanceMethod { get; set; } = IfcReflectanceMethodEnum.NOTDEFINED;
         IIfcColourOrFactor IIfcSurfaceStyleRendering.DiffuseColour => DiffuseColour;
     }
 }
@@ -415,6 +564,7 @@ namespace Xbim.Ifc4.PresentationAppearanceResource {
 namespace Xbim.Ifc4.PresentationOrganizationResource {
     public interface IfcLayeredItem { }
 
+    [Step("Name", "Description", "AssignedItems", "Identifier")]
     public class IfcPresentationLayerAssignment : PersistEntity {
         public IfcLabel Name { get; set; }
         public IItemSet<IfcLayeredItem> AssignedItems { get; } = new ItemSet<IfcLayeredItem>();
@@ -422,13 +572,54 @@ namespace Xbim.Ifc4.PresentationOrganizationResource {
 }
 
 namespace Xbim.Ifc4.PropertyResource {
+    [Step("Name", "Description")]
     public abstract class IfcProperty : PersistEntity, IIfcProperty {
         public IfcIdentifier Name { get; set; }
         public IfcText? Description { get; set; }
     }
 
+    [Step("NominalValue", "Unit")]
     public class IfcPropertySingleValue : IfcProperty, IIfcPropertySingleValue {
         public IfcValue NominalValue { get; set; }
         IIfcValue IIfcPropertySingleValue.NominalValue => NominalValue;
+    }
+}
+
+namespace Xbim.Ifc4.ActorResource {
+    [Step("Identification", "FamilyName", "GivenName", "MiddleNames", "PrefixTitles", "SuffixTitles", "Roles", "Addresses")]
+    public class IfcPerson : PersistEntity {
+        public IfcLabel? FamilyName { get; set; }
+        public IfcLabel? GivenName { get; set; }
+    }
+
+    [Step("Identification", "Name", "Description", "Roles", "Addresses")]
+    public class IfcOrganization : PersistEntity, IIfcOrganization {
+        public IfcLabel Name { get; set; }
+        public IfcText? Description { get; set; }
+    }
+
+    [Step("ThePerson", "TheOrganization", "Roles")]
+    public class IfcPersonAndOrganization : PersistEntity {
+        public IfcPerson ThePerson { get; set; }
+        public IfcOrganization TheOrganization { get; set; }
+    }
+}
+
+namespace Xbim.Ifc4.UtilityResource {
+    [Step("ApplicationDeveloper", "Version", "ApplicationFullName", "ApplicationIdentifier")]
+    public class IfcApplication : PersistEntity, IIfcApplication {
+        public IfcOrganization ApplicationDeveloper { get; set; }
+        public IfcLabel Version { get; set; }
+        public IfcLabel ApplicationFullName { get; set; }
+        public IfcIdentifier ApplicationIdentifier { get; set; }
+        IIfcOrganization IIfcApplication.ApplicationDeveloper => ApplicationDeveloper;
+    }
+
+    [Step("OwningUser", "OwningApplication", "State", "ChangeAction", "LastModifiedDate", "LastModifyingUser", "LastModifyingApplication", "CreationDate")]
+    public class IfcOwnerHistory : PersistEntity {
+        public IfcPersonAndOrganization OwningUser { get; set; }
+        public IfcApplication OwningApplication { get; set; }
+        public IfcChangeActionEnum? ChangeAction { get; set; }
+        public IfcTimeStamp CreationDate { get; set; }
     }
 }

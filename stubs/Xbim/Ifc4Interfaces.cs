@@ -17,6 +17,9 @@ namespace Xbim.Ifc4.Interfaces {
     public enum IfcSIUnitName { METRE, SQUARE_METRE, CUBIC_METRE, GRAM, SECOND, RADIAN }
     public enum IfcSIPrefix { KILO, CENTI, MILLI }
     public enum IfcSurfaceSide { POSITIVE, NEGATIVE, BOTH }
+    public enum IfcTransitionCode { DISCONTINUOUS, CONTINUOUS, CONTSAMEGRADIENT, CONTSAMEGRADIENTSAMECURVATURE }
+    public enum IfcReflectanceMethodEnum { BLINN, FLAT, GLASS, MATT, METAL, MIRROR, PHONG, PLASTIC, STRAUSS, NOTDEFINED }
+    public enum IfcChangeActionEnum { NOCHANGE, MODIFIED, ADDED, DELETED, NOTDEFINED }
     public enum IfcUnitEnum { LENGTHUNIT, AREAUNIT, VOLUMEUNIT, MASSUNIT, TIMEUNIT, PLANEANGLEUNIT }
 
     public interface IIfcValue : IExpressValueType { }

@@ -125,6 +125,22 @@ namespace Xbim.Ifc4.MeasureResource {
         public static implicit operator double(IfcCountMeasure v) => v.value;
         public override string ToString() => System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
     }
+    public struct IfcParameterValue : IfcValue, Xbim.Ifc4.Interfaces.IIfcTrimmingSelect {
+        readonly double value;
+        public IfcParameterValue(double v) { value = v; }
+        public object Value => value;
+        public static implicit operator IfcParameterValue(double v) => new IfcParameterValue(v);
+        public static implicit operator double(IfcParameterValue v) => v.value;
+        public override string ToString() => System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+    }
+    public struct IfcTimeStamp : IfcValue {
+        readonly long value;
+        public IfcTimeStamp(long v) { value = v; }
+        public object Value => value;
+        public static implicit operator IfcTimeStamp(long v) => new IfcTimeStamp(v);
+        public static implicit operator long(IfcTimeStamp v) => v.value;
+        public override string ToString() => System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+    }
     public struct IfcDimensionCount : IfcValue {
         readonly long value;
         public IfcDimensionCount(long v) { value = v; }
@@ -196,7 +212,16 @@ namespace Xbim.Ifc4.UtilityResource {
         public static implicit operator IfcGloballyUniqueId(string v) => new IfcGloballyUniqueId(v);
         public static implicit operator string(IfcGloballyUniqueId v) => v.value;
         public static implicit operator IfcGloballyUniqueId(Guid g) => FromGuid(g);
-        public static IfcGloballyUniqueId FromGuid(Guid g) => new IfcGloballyUniqueId(g.ToString("N"));
+        public static IfcGloballyUniqueId FromGuid(Guid g) => new IfcGloballyUniqueId(Compress(g));
+
+        /// <summary>The 128 bits of the GUID (its hex digits in order) as 22 IFC base-64 characters, the first holding 2 bits.</summary>
+        internal static string Compress(Guid g) {
+            const string digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_$";
+            var n = System.Numerics.BigInteger.Parse("0" + g.ToString("N"), System.Globalization.NumberStyles.HexNumber);
+            var chars = new char[22];
+            for (int i = 21; i >= 0; i--, n >>= 6) chars[i] = digits[(int)(n & 63)];
+            return new string(chars);
+        }
         public override string ToString() => value;
     }
 }
@@ -209,7 +234,7 @@ namespace Xbim.Ifc2x3.UtilityResource {
         public static implicit operator IfcGloballyUniqueId(string v) => new IfcGloballyUniqueId(v);
         public static implicit operator string(IfcGloballyUniqueId v) => v.value;
         public static implicit operator IfcGloballyUniqueId(Guid g) => FromGuid(g);
-        public static IfcGloballyUniqueId FromGuid(Guid g) => new IfcGloballyUniqueId(g.ToString("N"));
+        public static IfcGloballyUniqueId FromGuid(Guid g) => new IfcGloballyUniqueId(Xbim.Ifc4.UtilityResource.IfcGloballyUniqueId.Compress(g));
         public override string ToString() => value;
     }
 }

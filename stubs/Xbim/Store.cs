@@ -8,6 +8,11 @@ using Xbim.Common;
 using Xbim.Common.Geometry;
 using Xbim.Common.Step21;
 using Xbim.IO;
+using Xbim.Ifc4.ActorResource;
+using Xbim.Ifc4.Interfaces;
+using Xbim.Ifc4.Kernel;
+using Xbim.Ifc4.ProductExtension;
+using Xbim.Ifc4.UtilityResource;
 
 namespace Xbim.Common.Geometry {
     public enum XbimGeometryRepresentationType {
@@ -69,6 +74,8 @@ namespace Xbim.Ifc {
     /// <summary>An in-memory IFC model read from and written to STEP files.</summary>
     public class IfcStore : IModel, IDisposable {
         readonly EntityCollection instances;
+        XbimEditorCredentials editor;
+        IfcOwnerHistory ownerHistory;
 
         IfcStore(XbimSchemaVersion schema) {
             instances = new EntityCollection(this);
@@ -82,7 +89,7 @@ namespace Xbim.Ifc {
         public IGeometryStore GeometryStore { get; } = new NoGeometry();
 
         public static IfcStore Create(XbimEditorCredentials editorDetails, XbimSchemaVersion ifcVersion, XbimStoreType storageType) {
-            return new IfcStore(ifcVersion) { Header = new StepFileHeader(editorDetails?.ApplicationFullName ?? "") };
+            return new IfcStore(ifcVersion) { Header = new StepFileHeader(editorDetails?.ApplicationFullName ?? ""), editor = editorDetails };
         }
 
         public static IfcStore Open(string path, XbimEditorCredentials editorDetails = null, double? ifcDatabaseSizeThreshHold = null, ReportProgressDelegate progDelegate = null) {
@@ -96,9 +103,60 @@ namespace Xbim.Ifc {
 
         public ITransaction BeginTransaction(string name = null) => new Transaction();
 
-        /// <summary>Copies the products and all entities they refer to, once each, into this model.</summary>
+        /// <summary>
+        /// The owner history of the entities made in this model: the file's first one, or one made
+        /// from the editor's credentials.
+        /// </summary>
+        internal IfcOwnerHistory DefaultOwnerHistory() {
+            if (ownerHistory != null) return ownerHistory;
+            ownerHistory = instances.OfType<IfcOwnerHistory>().FirstOrDefault();
+            if (ownerHistory != null || editor == null) return ownerHistory;
+            var organisation = instances.New<IfcOrganization>(o => o.Name = editor.EditorsOrganisationName ?? "");
+            ownerHistory = instances.New<IfcOwnerHistory>(h => {
+                h.OwningUser = instances.New<IfcPersonAndOrganization>(u => {
+                    u.ThePerson = instances.New<IfcPerson>(p => { p.FamilyName = editor.EditorsFamilyName; p.GivenName = editor.EditorsGivenName; });
+                    u.TheOrganization = organisation;
+                });
+                h.OwningApplication = instances.New<IfcApplication>(a => {
+                    a.ApplicationDeveloper = editor.ApplicationDevelopersName == null ? organisation : instances.New<IfcOrganization>(o => o.Name = editor.ApplicationDevelopersName);
+                    a.Version = editor.ApplicationVersion ?? "";
+                    a.ApplicationFullName = editor.ApplicationFullName ?? "";
+                    a.ApplicationIdentifier = editor.ApplicationIdentifier ?? "";
+                });
+                h.ChangeAction = IfcChangeActionEnum.ADDED;
+                h.CreationDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            });
+            return ownerHistory;
+        }
+
+        /// <summary>
+        /// Copies the products and all entities they refer to, once each, into this model, with
+        /// their openings, their property sets and the spatial structure that holds them up to the
+        /// project; the relations are copied for the copied objects only.
+        /// </summary>
         public void InsertCopy(IEnumerable<Xbim.Ifc4.Interfaces.IIfcProduct> products, bool includeGeometry, bool keepLabels, XbimInstanceHandleMap mappings) {
-            foreach (var product in products) StepFile.Copy((PersistEntity)product, instances, mappings, keepLabels);
+            void Copy(PersistEntity e, bool onlyCopied = false) => StepFile.Copy(e, instances, mappings, keepLabels, onlyCopied);
+            var list = products.Cast<PersistEntity>().ToList();
+            foreach (var product in list) Copy(product);
+            foreach (var product in list) {
+                var source = product.Model.Instances;
+                foreach (var voids in source.OfType<IfcRelVoidsElement>().Where(r => r.RelatingBuildingElement == product)) Copy(voids);
+                foreach (var rel in source.OfType<IfcRelDefinesByProperties>().Where(r => r.RelatedObjects.Contains(product))) Copy(rel, true);
+                foreach (var rel in source.OfType<IfcRelContainedInSpatialStructure>().Where(r => r.RelatedElements.Contains(product))) {
+                    Copy(rel.RelatingStructure);
+                    Copy(rel, true);
+                }
+            }
+            // Up the decomposition: each copied object's aggregation, until the project.
+            for (bool more = true; more;) {
+                more = false;
+                foreach (var rel in list.Select(p => p.Model.Instances).Distinct().SelectMany(m => m.OfType<IfcRelAggregates>()).ToList()) {
+                    if (mappings.ContainsKey(rel) || !rel.RelatedObjects.Any(o => mappings.ContainsKey(o))) continue;
+                    Copy(rel.RelatingObject);
+                    Copy(rel, true);
+                    more = true;
+                }
+            }
         }
 
         public void SaveAs(string fileName) {
