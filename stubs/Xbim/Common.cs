@@ -1,7 +1,7 @@
 // Stand-in for the Xbim toolkit (IFC model, STEP files and geometry engine), which no registry here
 // serves and which is far larger than all its callers. It holds the namespaces, types and members
-// that this project calls: an in-memory model of entities that reads and writes the STEP lines of
-// the entity types it knows. It has no geometry engine: a model context makes no shapes.
+// that this project calls: an in-memory model of entities that reads and writes STEP files, and a
+// plain geometry context in place of the geometry engine (GeometryContext.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Stand-in for the Xbim toolkit (see Common.cs): the store, its geometry types and the model
-// context, which has no geometry engine and makes no shapes.
+// Stand-in for the Xbim toolkit (see Common.cs): the store and its geometry types; the model
+// context is in GeometryContext.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -184,21 +184,5 @@ namespace Xbim.Ifc {
         class NoGeometry : IGeometryStore {
             public bool IsEmpty => true;
         }
-    }
-}
-
-namespace Xbim.ModelGeometry.Scene {
-    /// <summary>The stand-in has no geometry engine: the context holds no shapes.</summary>
-    public class Xbim3DModelContext {
-        public Xbim3DModelContext(IModel model, string contextType = "model") { }
-
-        public bool CreateContext(ReportProgressDelegate progDelegate = null, bool adjustWcs = true) {
-            progDelegate?.Invoke(100, null);
-            return true;
-        }
-
-        public IEnumerable<XbimShapeInstance> ShapeInstances() => Enumerable.Empty<XbimShapeInstance>();
-
-        public XbimShapeGeometry ShapeGeometry(XbimShapeInstance shapeInstance) => new XbimShapeGeometry { ShapeData = Array.Empty<byte>() };
     }
 }

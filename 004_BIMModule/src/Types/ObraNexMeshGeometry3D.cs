@@ -10,7 +10,8 @@ namespace BIMModule.Types
     /// </summary>
     public class ObraNexMeshGeometry3D
     {
-        // A packed normal holds two angles in steps of 1/252 of their range.
+        // A packed normal holds two angles in steps of 1/252 of their range, Y being the pole: the
+        // angle around Y from +Z towards +X, then the angle from +Y.
         private const double PackSize = 252;
 
         private MeshGeometry3D _mesh;
@@ -84,7 +85,7 @@ namespace BIMModule.Types
         {
             double lon = br.ReadByte() / PackSize * System.Math.PI * 2;
             double lat = br.ReadByte() / PackSize * System.Math.PI;
-            var normal = m.Transform(new Vector3D(System.Math.Cos(lon) * System.Math.Sin(lat), System.Math.Sin(lon) * System.Math.Sin(lat), System.Math.Cos(lat)));
+            var normal = m.Transform(new Vector3D(System.Math.Sin(lon) * System.Math.Sin(lat), System.Math.Cos(lat), System.Math.Cos(lon) * System.Math.Sin(lat)));
             normal.Normalize();
             return normal;
         }
