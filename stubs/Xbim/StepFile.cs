@@ -190,7 +190,7 @@ namespace Xbim.Common {
                     return c != null;
                 }
                 case Token t: {
-                    if (target == typeof(double) || target == typeof(object)) { value = System.Convert.ToDouble(t.Text, Inv); return true; }
+                    if (target == typeof(double)) { value = System.Convert.ToDouble(t.Text, Inv); return true; }
                     if (target == typeof(long)) { value = (long)System.Convert.ToDouble(t.Text, Inv); return true; }
                     if (target == typeof(int)) { value = (int)System.Convert.ToDouble(t.Text, Inv); return true; }
                     foreach (Type inner in new[] { typeof(double), typeof(long) }) {
