@@ -15,6 +15,7 @@ using Xbim.Common.Step21;
 namespace Xbim.Common {
     internal static class StepFile {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        static readonly Type[] Types = typeof(StepFile).Assembly.GetTypes();
         static readonly ConcurrentDictionary<Type, (string Name, PropertyInfo Property)[]> slotCache = new ConcurrentDictionary<Type, (string, PropertyInfo)[]>();
 
         /// <summary>The STEP attributes of an entity type, supertype first, each with the property that holds it.</summary>
@@ -37,7 +38,7 @@ namespace Xbim.Common {
 
         static Type EntityType(string name, XbimSchemaVersion schema) {
             string ns = schema == XbimSchemaVersion.Ifc2X3 ? "Xbim.Ifc2x3" : "Xbim.Ifc4";
-            var candidates = typeof(StepFile).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PersistEntity)) && !t.IsAbstract && t.Name.ToUpperInvariant() == name).ToList();
+            var candidates = Types.Where(t => t.IsSubclassOf(typeof(PersistEntity)) && !t.IsAbstract && t.Name.ToUpperInvariant() == name).ToList();
             return candidates.FirstOrDefault(t => t.Namespace.StartsWith(ns)) ?? candidates.FirstOrDefault(t => t.Namespace.StartsWith("Xbim.Ifc4"));
         }
 
@@ -169,7 +170,7 @@ namespace Xbim.Common {
                     value = e;
                     return target.IsInstanceOfType(e);
                 case Typed typed: {
-                    Type valueType = typeof(StepFile).Assembly.GetTypes().FirstOrDefault(t => t.IsValueType && typeof(IExpressValueType).IsAssignableFrom(t) && t.Name.ToUpperInvariant() == typed.Name && target.IsAssignableFrom(t));
+                    Type valueType = Types.FirstOrDefault(t => t.IsValueType && typeof(IExpressValueType).IsAssignableFrom(t) && t.Name.ToUpperInvariant() == typed.Name && target.IsAssignableFrom(t));
                     return valueType != null && TryConvert(typed.Value, valueType, out value);
                 }
                 case EnumValue en: {
