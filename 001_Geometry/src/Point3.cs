@@ -122,15 +122,16 @@ namespace Geometry {
         }
 
         /// <summary>
-        /// The hash comes from the 4-decimal text, not from the tolerance that Equals uses.
+        /// Points equal within Epsilon must hash alike, and such points can chain from any point
+        /// to any other, so all points share one hash; hashed collections then rely on Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return ToString().ToLower().GetHashCode();
+            return 0;
         }
 
         public int GetHashCode([DisallowNull] Point3 p){
-            return p.ToString().ToLower().GetHashCode();
+            return 0;
         }
 
         public void Translate(Vector3 vTranslate) {            

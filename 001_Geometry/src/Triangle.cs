@@ -63,21 +63,29 @@ namespace Geometry {
             return false;
         }
         /// <summary>
-        /// Chains the triangles so that each one is adjacent to the one before it. Removes items
-        /// from the caller's list and throws on an empty list.
+        /// Chains the triangles so that each one is adjacent to the one before it; at a dead end the
+        /// chain goes on from the first triangle left. Removes items from the caller's list and
+        /// throws on an empty list.
         /// </summary>
         public static List<Triangle> OrderTriangles(List<Triangle> unorderedTriangles) {
             List<Triangle> result = new List<Triangle> { unorderedTriangles[0] };
             Triangle current = unorderedTriangles[0];
             unorderedTriangles.Remove(unorderedTriangles[0]);
             while (unorderedTriangles.Count > 0) {
+                bool found = false;
                 for (int i = 0; i < unorderedTriangles.Count; i++) {
                     if (current.isAdjacentTo(unorderedTriangles[i])) {
                         result.Add(unorderedTriangles[i]);
                         unorderedTriangles.RemoveAt(i);
                         current = result[result.Count - 1];
+                        found = true;
                         break;
                     }
+                }
+                if (!found) {
+                    current = unorderedTriangles[0];
+                    result.Add(current);
+                    unorderedTriangles.RemoveAt(0);
                 }
             }
             return result;

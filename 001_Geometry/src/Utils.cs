@@ -284,9 +284,9 @@ namespace Geometry
             return returnPoint;
         }
         /// <summary>
-        /// Ear clipping: the vertex at currentIndex is cut off when no other remaining vertex lies
-        /// in the triangle it forms with its two neighbours. Every point needs vertIdx set, because
-        /// Value throws on null.
+        /// Ear clipping in the XY plane: the vertex at currentIndex is cut off when it is convex
+        /// (turns the same way as the contour) and no other remaining vertex lies in the triangle it
+        /// forms with its two neighbours. Every point needs vertIdx set, because Value throws on null.
         /// </summary>
         public static List<Triangle>? TriangulateContour(List<Point3> contour)
         {
@@ -294,6 +294,10 @@ namespace Geometry
 
             List<Point3> remainingPoints = new List<Point3>(contour);
             int currentIndex = 0;
+            // Twice the signed area in XY: positive for a counter-clockwise contour.
+            double area = 0;
+            for (int i = 0; i < contour.Count; i++)
+                area += contour[i].X * contour[(i + 1) % contour.Count].Y - contour[(i + 1) % contour.Count].X * contour[i].Y;
 
             while (remainingPoints.Count > 2)
             {
@@ -308,7 +312,8 @@ namespace Geometry
                 Point3 currentPoint = remainingPoints[currentIndex];
                 Point3 nextPoint = remainingPoints[nextIndex];
 
-                if (!IsVertexInsideTriangle(prevPoint, currentPoint, nextPoint, remainingPoints))
+                double turn = (currentPoint.X - prevPoint.X) * (nextPoint.Y - currentPoint.Y) - (currentPoint.Y - prevPoint.Y) * (nextPoint.X - currentPoint.X);
+                if (turn * area >= 0 && !IsVertexInsideTriangle(prevPoint, currentPoint, nextPoint, remainingPoints))
                 {
                     var tri = new Triangle(prevPoint, currentPoint, nextPoint);
                     tri.Indices = new int[] { prevPoint.vertIdx!.Value, currentPoint.vertIdx!.Value, nextPoint.vertIdx!.Value };

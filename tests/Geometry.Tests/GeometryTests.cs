@@ -28,6 +28,11 @@ namespace Geometry.Tests {
                 Assert.Equal(3.0, Area(tris), 6);
                 Assert.All(tris, t => Assert.Equal(3, t.Indices.Distinct().Count()));
             }
+
+            // A notch whose reflex corner (2, 1) has no vertex inside its neighbours' triangle.
+            var notch = new List<Point3> { new Point3(0, 0, 0), new Point3(4, 0, 0), new Point3(4, 4, 0), new Point3(2, 1, 0), new Point3(0, 4, 0) };
+            for (int i = 0; i < notch.Count; i++) notch[i].vertIdx = i;
+            Assert.Equal(10.0, Area(Utils.TriangulateContour(notch)), 6);
         }
 
         [Fact]
@@ -106,6 +111,14 @@ namespace Geometry.Tests {
                 new Triangle(new Point3(0, 0, 0), new Point3(1, 1, 0), new Point3(0, 1, 0)),
                 new Triangle(new Point3(0, 0, 0), new Point3(0, 1, 0), new Point3(-1, 1, 0)) };
             Assert.Equal(3, Triangle.OrderTriangles(fan).Count);
+            // Starting from the middle of the fan, the chain reaches a dead end.
+            var fromMiddle = new List<Triangle> {
+                new Triangle(new Point3(0, 0, 0), new Point3(1, 1, 0), new Point3(0, 1, 0)),
+                new Triangle(new Point3(0, 0, 0), new Point3(1, 0, 0), new Point3(1, 1, 0)),
+                new Triangle(new Point3(0, 0, 0), new Point3(0, 1, 0), new Point3(-1, 1, 0)) };
+            var ordering = System.Threading.Tasks.Task.Run(() => Triangle.OrderTriangles(fromMiddle));
+            Assert.True(ordering.Wait(5000));
+            Assert.Equal(3, ordering.Result.Count);
         }
 
         [Fact]
@@ -125,6 +138,7 @@ namespace Geometry.Tests {
             Assert.Equal(5.0, new Vector3(new Point3(1, 1, 1), new Point3(4, 5, 1)).GetLength(), 9);
             Assert.True(new Point3(1, 2, 3).Equals(new Point3(1.0001, 2, 3)));
             Assert.False(new Point3(1, 2, 3).Equals(new Point3(1.1, 2, 3)));
+            Assert.Single(new HashSet<Point3> { new Point3(0.00004, 0, 0), new Point3(0.00006, 0, 0) });
 
             var moved = new Vector3(1, 2, 3);
             moved.TransformByMatrix4(new netDxf.Matrix4(1, 0, 0, 10, 0, 1, 0, 20, 0, 0, 1, 30, 0, 0, 0, 1));
