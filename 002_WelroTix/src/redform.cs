@@ -175,6 +175,7 @@ namespace WelroTix {
             try {
                 // A failed draw clears the bitmap, so Paint draws nothing until the next
                 // successful Redraw.
+                MemBitmap?.Dispose();
                 MemBitmap = svgDoc.Draw();
             } catch (Exception ex) {
                 string Text = string.Format("Fehler!! korrigieren Sie die Parameter!");
@@ -332,7 +333,6 @@ namespace WelroTix {
                 // in this method, so the colour stays blue unless that changes.
                 if (i == acp.Bars.Count - 1) {//Last bar
                     SvgCreat.SetStroke(SegBar, lastisred ? Color.Red : Color.Blue);
-                    if (!SubDivFrame) AddXText(BarDX, s, p1, p2, acp.Ispxml);
                 }
                 if (SubDivFrame) {//every part has a last bar one smaller than the index here
                     foreach (var sb in acp.SubCarps)
@@ -505,7 +505,8 @@ namespace WelroTix {
             for (int i = 0; i < tecfiles.Items.Count; i++) {
                 CarpFile sf = (CarpFile)tecfiles.Items[i];
                 Carpet cp = new Carpet();
-                cp.ReadXMLorTEC(sf.FilewPath());
+                // An unreadable file has shown its error and is skipped.
+                if (!cp.ReadXMLorTEC(sf.FilewPath())) continue;
                 // A pxml file stops the whole batch; files handled before it are already written.
                 if (cp.Ispxml) { MsgBox.ShowFErr("pxml folder opened!");Cursor.Current = Cursors.Default; return; }
                 cp.BuildTecBands();
@@ -740,15 +741,16 @@ namespace WelroTix {
 
         private void tecfiles_DrawItem(object sender, DrawItemEventArgs e) {
             e.DrawBackground();
+            if (e.Index < 0) return;
             Graphics g = e.Graphics;
             // Rows alternate white and yellow by drawing order, not by item index, so a partial
             // repaint can shift the pattern.
-            if (wh) g.FillRectangle(new SolidBrush(Color.White), e.Bounds); else g.FillRectangle(new SolidBrush(Color.Yellow), e.Bounds);
+            if (wh) g.FillRectangle(Brushes.White, e.Bounds); else g.FillRectangle(Brushes.Yellow, e.Bounds);
             wh = !wh;
             // draw the text
 
             ListBox lb = (ListBox)sender;
-            g.DrawString(lb.Items[e.Index].ToString(), e.Font, new SolidBrush(Color.Black), new PointF(e.Bounds.X, e.Bounds.Y));
+            g.DrawString(lb.Items[e.Index].ToString(), e.Font, Brushes.Black, new PointF(e.Bounds.X, e.Bounds.Y));
 
             // If the ListBox has focus, draw a focus rectangle around the selected item.
             e.DrawFocusRectangle();
@@ -781,6 +783,9 @@ namespace WelroTix {
             // Only one file may carry the "**" mark; earlier marks are cleared first and items are
             // re-inserted so the list redraws their text.
             cs.SetPrefix("**");
+            tecfiles.Items.RemoveAt(selectedIndex);
+            tecfiles.Items.Insert(selectedIndex, cs);
+            tecfiles.SelectedIndex = selectedIndex;
         }
 
         private void addit_Click(object sender, EventArgs e) {
@@ -793,7 +798,10 @@ namespace WelroTix {
         }
 
         private void OrignalMode_Click(object sender, EventArgs e) {
+            RedMode.Checked = false;
+            OrignalMode.Checked = true;
             TecConverter.ConvertAll();
+            tecfiles_SelectedIndexChanged(null, null);
         }
 
         private void Redform_Resize(object sender, EventArgs e) {

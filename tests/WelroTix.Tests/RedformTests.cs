@@ -67,7 +67,24 @@ namespace WelroTix.Tests
                 Assert.Equal(10, Redform.WView.Children.Count);
                 Assert.Empty(Redform.RollMask.Children);
                 Assert.Equal("", Status(f));
+                // The empty list asks its owner to draw item -1.
+                using (var g = f.CreateGraphics())
+                    Call(f, "tecfiles_DrawItem", Field<ListBox>(f, "tecfiles"), new DrawItemEventArgs(g, f.Font, new Rectangle(0, 0, 50, 13), -1, DrawItemState.Focus));
             }));
+        }
+
+        [Fact]
+        public void Combine_WritesEachReadableTecToPxml()
+        {
+            File.WriteAllLines(Path.Combine(dir, "bad.tec"), new[] { "#LFDNR x" });
+            var shown = WithForm(f =>
+            {
+                Call(f, "InitLBItems", new List<string> { MakeTec(6), Path.Combine(dir, "bad.tec") }, true);
+                Call(f, "combine_Click", null, EventArgs.Empty);
+            });
+            Assert.Contains("bad.tec", Assert.Single(shown));
+            Assert.True(File.Exists(Path.Combine(dir, "ToPxml", "c6.pxml")));
+            Assert.False(File.Exists(Path.Combine(dir, "ToPxml", "bad.pxml")));
         }
 
         [Fact]
