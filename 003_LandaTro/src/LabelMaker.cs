@@ -371,7 +371,8 @@ namespace LandaTro
 
 		/// <summary>
 		/// Places the mat in slot nth of four on an A4 sheet, slot 0 at the top. nth == 0 starts a
-		/// new page, so calls must go in order 0 to 3 and gl_cont is shared between them.
+		/// new page, even when its mat file is missing, so calls must go in order 0 to 3 and
+		/// gl_cont is shared between them.
 		/// </summary>
 		public int AddLabelTalvozo(string tecpath, int nth)
 		{
@@ -383,13 +384,6 @@ namespace LandaTro
 				return ErrCode;
 
    
-            if (!File.Exists(tecpath))
-            {
-                MessageBox.Show(String.Format("Path does not exist '{0}'", tecpath));
-                return 1;
-            }
-            Carpet tPl=new Carpet();
-            tPl.ReadXMLorTEC(tecpath);
 
             double W = 210;
             double H = 297;
@@ -404,6 +398,13 @@ namespace LandaTro
                 gl_cont = new PdfContents(page);
             }
             PdfContents conti = gl_cont;
+            if (!File.Exists(tecpath))
+            {
+                MessageBox.Show(String.Format("Path does not exist '{0}'", tecpath));
+                return 1;
+            }
+            Carpet tPl=new Carpet();
+            tPl.ReadXMLorTEC(tecpath);
             // Bottom edge of the slot in mm, e.g. nth 0 gives 225 and nth 3 gives 3, each 74 mm
             // high.
             double yl = (3 - nth) * 74.0 + 3;

@@ -182,9 +182,9 @@ namespace LandaTro
             // Clears suffixes and output paths from an earlier run, so files not combined this
             // time show no old state.
             NewIteration();//Abbrechung nach Abarbeitung mancher Funk ==> noch nicht alle Paths verändert aber Headline anders
-            // Deletes each file's output directory and reloads every carpet from disk. The return
-            // value is not checked.
-            BuildElementList(true);
+            // Deletes each file's output directory and reloads every carpet from disk; a file that
+            // cannot be read has shown its error and stops the run.
+            if (!BuildElementList(true)) return false;
 
             if (AllEle.Count < 2)
             {
@@ -266,7 +266,7 @@ namespace LandaTro
                 Carpet c22 = FindEle(iter);
                 string taab = string.Format(
                     "Nr:{0} File:{1} L:{2} mm B:{3} mm offs:{4} weight:{5:0} kg",
-                    c22.PosInt(), c22.OrigPath, c22.Width_i, c22.Length_i,
+                    c22.PosInt(), c22.OrigPath, c22.Length_i, c22.Width_i,
                     c22.Ispxml ? c22.BandOffset_pxml : c22.BandOffset_tec, c22.Weight);
                 sw.WriteLine(taab);
             }
@@ -438,11 +438,11 @@ namespace LandaTro
             int howfarcanmove = comb.MaxBarShiftFromCenter(); //idealerweise soll inner exakt in der Mitte liegen.
             //eine verschiebung aber nur erlaubt wenn nicht von einem zum anderen Rand  geschoben werden muss
             if (BandIsMoveable)
-                shift_inner -= Math.Min(howfarcanmove, idif / 2);  //inner soll in der Mitte der Matte sein soweit möglich
+                shift_inner -= Math.Max(-howfarcanmove, Math.Min(howfarcanmove, idif / 2));  //inner soll in der Mitte der Matte sein soweit möglich
 
             // Only the bars in comb are shifted; the inner carpet's own bars keep their QuerMas.
             foreach (var e in comb.Bars) e.QuerMas += shift_inner;
-            foreach (var e in inner.Bars)
+            foreach (var e in comb.Bars)
                 if (e.QuerMas < 0) MsgBox.ShowF("Error negative quermass!");
             foreach (var e in outher.Bars)
             {

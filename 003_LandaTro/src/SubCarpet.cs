@@ -116,7 +116,7 @@ namespace LandaTro
         /// <param name="kg">out: weight (always 0 here)</param>
         public void GetDims(out int wi, out int le, out int kg)
         {
-            // With no bars in range the min/max sentinels stay, and the subtraction overflows.
+            // With no bars in range the min/max sentinels stay, and width and length are 0.
             int miny = int.MaxValue;
             int maxy = int.MinValue;
             int minx = int.MaxValue;
@@ -144,8 +144,8 @@ namespace LandaTro
                     maxx = cur.Offset;
             }
 
-            wi = maxy - miny;
-            le = maxx - minx;
+            wi = maxy < miny ? 0 : maxy - miny;
+            le = maxx < minx ? 0 : maxx - minx;
         }
 
         public void SetFirstIndex(int i)

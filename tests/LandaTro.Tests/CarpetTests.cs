@@ -156,6 +156,21 @@ namespace LandaTro.Tests
         }
 
         [Fact]
+        public void ProzessFiles_MovesAMovableInnerCarpetNoFurtherThanItsBarsAllow()
+        {
+            // The inner carpet (3800 wide at X 200) has 1000 free on the right of the outer's 5000,
+            // 200 on the left: centring would move it 400, its bars allow 200.
+            string inner = MakeTec(2, 200);
+            File.WriteAllText(inner, File.ReadAllText(inner).Replace(" 5000 ", " 3800 "));
+            MultiCarpet.Init(new List<string> { MakeTec(1, 0), inner });
+            MultiCarpet.SetBandIsMoveable(true);
+            try { Assert.Empty(ModalDialogs.CloseAll(() => MultiCarpet.ProzessFiles())); }
+            finally { MultiCarpet.SetBandIsMoveable(false); }
+            Carpet comb = Read(Directory.GetFiles(Path.Combine(dir, "Red")).Single());
+            Assert.All(comb.Bars.Where(b => b.Len == 3800), b => Assert.Equal(200, b.QuerMas));
+        }
+
+        [Fact]
         public void ProzessFiles_RefusesOneFileAndDoubledPositions()
         {
             MultiCarpet.Init(new List<string> { MakeTec(1) });
@@ -168,6 +183,15 @@ namespace LandaTro.Tests
             shown = ModalDialogs.CloseAll(() => ok = MultiCarpet.ProzessFiles());
             Assert.False(ok);
             Assert.Contains("doppelt", shown[0]);
+
+            // A file that cannot be read stops the run: nothing is combined without it.
+            string bad = Path.Combine(dir, "bad.tec");
+            File.WriteAllLines(bad, new[] { "#LFDNR x" });
+            MultiCarpet.Init(new List<string> { MakeTec(4), MakeTec(5), bad });
+            shown = ModalDialogs.CloseAll(() => ok = MultiCarpet.ProzessFiles());
+            Assert.False(ok);
+            Assert.Contains("bad.tec", Assert.Single(shown));
+            Assert.False(Directory.Exists(Path.Combine(dir, "Red")));
             Assert.False(MultiCarpet.Init(new List<string> { Path.Combine(dir, "missing.tec") }));
         }
 
