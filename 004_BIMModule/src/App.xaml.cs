@@ -140,6 +140,8 @@ namespace BIMModule
                 MainWindow mainWindow = new MainWindow(output);
                 mainWindow.Show();
             }
+            // Arguments that match no mode open no window, so the application ends.
+            else Shutdown();
         }
 
 

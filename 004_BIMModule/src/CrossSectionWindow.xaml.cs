@@ -74,9 +74,8 @@ namespace BIMModule
         {
             if (e.Key == Key.Space)
             {
-                // Tag is cast directly, so a selected item whose tag is not a DrawableIfcNode2d
-                // throws here instead of being skipped.
-                DrawableIfcNode2d deleted = (DrawableIfcNode2d) ((TreeViewItem) TreeViewNodes.SelectedItem).Tag;
+                // No selection, or a selected item whose tag is not a DrawableIfcNode2d, is skipped.
+                DrawableIfcNode2d deleted = (TreeViewNodes.SelectedItem as TreeViewItem)?.Tag as DrawableIfcNode2d;
                 if (deleted != null)
                     DeleteItem(deleted);
             }
@@ -84,7 +83,7 @@ namespace BIMModule
 
         private void onShow3dView(object sender, RoutedEventArgs e)
         {
-            DrawableIfcNode2d node2d = (((TreeViewItem ) TreeViewNodes.SelectedItem).Tag as DrawableIfcNode2d);
+            DrawableIfcNode2d node2d = ((TreeViewNodes.SelectedItem as TreeViewItem)?.Tag as DrawableIfcNode2d);
             if (node2d != null)
             {
                 MainWindowParent.ExpandDataGridTo(node2d.Parent);
@@ -95,20 +94,22 @@ namespace BIMModule
 
         private void onCpyName(object sender, RoutedEventArgs e)
         {
-            Clipboard.SetText(((TreeViewItem) TreeViewNodes.SelectedItem).Header.ToString());
+            if (TreeViewNodes.SelectedItem is TreeViewItem item)
+                Clipboard.SetText(item.Header.ToString());
         }
 
         private void onNode2dDeleted(object sender, RoutedEventArgs e)
         {
-            DrawableIfcNode2d deleted = (DrawableIfcNode2d) ((TreeViewItem) TreeViewNodes.SelectedItem).Tag;
+            DrawableIfcNode2d deleted = (TreeViewNodes.SelectedItem as TreeViewItem)?.Tag as DrawableIfcNode2d;
             if (deleted != null)
                 DeleteItem(deleted);
         }
 
         private void onInspect(object sender, RoutedEventArgs e)
         {
-            DrawableIfcNode2d node = (DrawableIfcNode2d) ((TreeViewItem) TreeViewNodes.SelectedItem).Tag;
-            new IfcNode2dDisplay(node, this).Show();
+            DrawableIfcNode2d node = (TreeViewNodes.SelectedItem as TreeViewItem)?.Tag as DrawableIfcNode2d;
+            if (node != null)
+                new IfcNode2dDisplay(node, this).Show();
         }
 
         private void DeleteItem(DrawableIfcNode2d deleted)

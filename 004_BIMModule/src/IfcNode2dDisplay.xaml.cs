@@ -36,15 +36,15 @@ namespace BIMModule
             // they are zero and the scale would be zero.
             DisplayCanvas.UpdateLayout();
             Geometry.Orientation orientation = Node.Bounds.GetOrientation();
-            // A vertical outline is fitted to the canvas width, any other one to its height,
+            // A vertical outline is fitted to the canvas height, any other one to its width,
             // filling 90% of that dimension.
             if (orientation == Geometry.Orientation.Vertical)
             {
-                Scaling = 0.9 * DisplayCanvas.ActualWidth / Node.Bounds.GetWidth();
+                Scaling = 0.9 * DisplayCanvas.ActualHeight / Node.Bounds.GetHeight();
             }
             else
             {
-                Scaling = 0.9 * DisplayCanvas.ActualHeight / Node.Bounds.GetHeight();
+                Scaling = 0.9 * DisplayCanvas.ActualWidth / Node.Bounds.GetWidth();
             }
             Node.ScaleBy(Scaling);
             // Moves the scaled outline's top-left corner to (5, 5); a top-left of (20, 40) gives a

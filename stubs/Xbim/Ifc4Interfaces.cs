@@ -46,7 +46,9 @@ namespace Xbim.Ifc4.Interfaces {
         IEnumerable<IIfcRelDefinesByProperties> IsDefinedBy { get; }
         IEnumerable<IIfcRelDefinesByType> IsTypedBy { get; }
     }
-    public interface IIfcTypeObject : IIfcObjectDefinition { }
+    public interface IIfcTypeObject : IIfcObjectDefinition {
+        IEnumerable<IIfcPropertySetDefinitionSelect> HasPropertySets { get; }
+    }
     public interface IIfcProduct : IIfcObject {
         IIfcProductRepresentation Representation { get; }
         IIfcSpatialElement IsContainedIn { get; }

@@ -50,7 +50,7 @@ namespace BIMModule.Tests
         /// lying in it; on OG1 an extrusion and the common volume of two extrusions. unitMM is the
         /// drawing unit in millimetres; the lengths are drawn in it.
         /// </summary>
-        string MakeDrawing(int unitMM = 1000)
+        string MakeDrawing(int unitMM = 1000, bool windowRepeatsFirst = true)
         {
             Directory.CreateDirectory(dir);
             double k = 1000.0 / unitMM;
@@ -59,7 +59,7 @@ namespace BIMModule.Tests
             settings.XData.Add(X("SETTINGS", "UNIT", unitMM.ToString(), "BOTTOM", "0", "NAME", "EG", "NAME", "OG1"));
             doc.Entities.Add(settings);
 
-            var window = Rect("HOLES", 1 * k, -0.1 * k, 2 * k, 0.1 * k, true);
+            var window = Rect("HOLES", 1 * k, -0.1 * k, 2 * k, 0.1 * k, windowRepeatsFirst);
             window.XData.Add(X("HOLE", "LEVEL", 1.0 * k, "HEIGHT", 1.2 * k));
             doc.Entities.Add(window);
             var wall = Rect("WALL_BOTTOM", 0, -0.1 * k, 5 * k, 0.1 * k);
@@ -81,7 +81,7 @@ namespace BIMModule.Tests
             composite.XData.Add(X("EXTRUDE", "STAGE", "1", "DEPTH", 3.0 * k, "O_cutter", cutter.Handle));
             doc.Entities.Add(composite);
 
-            string path = Path.Combine(dir, "in" + unitMM + ".dxf");
+            string path = Path.Combine(dir, "in" + unitMM + windowRepeatsFirst + ".dxf");
             Assert.True(doc.Save(path));
             return path;
         }
@@ -109,15 +109,20 @@ namespace BIMModule.Tests
         [Fact]
         public void Execute_CutsAnOpeningWhereABeamLiesInAWall()
         {
-            string output = Path.Combine(dir, "out.ifc");
-            Assert.True(IfcExporter.Execute(MakeDrawing(), output));
+            // The window's outline closed by repeating its first corner, and closed without it.
+            foreach (bool repeatsFirst in new[] { true, false })
+            {
+                string output = Path.Combine(dir, "out" + repeatsFirst + ".ifc");
+                Assert.True(IfcExporter.Execute(MakeDrawing(windowRepeatsFirst: repeatsFirst), output));
 
-            using var model = IfcStore.Open(output);
-            var wall = Assert.Single(model.Instances.OfType<IfcWallStandardCase>());
-            // The window and the room the beam takes.
-            var voids = model.Instances.OfType<IIfcRelVoidsElement>().Where(r => r.RelatingBuildingElement == wall).ToList();
-            Assert.Equal(2, voids.Count);
-            Assert.All(voids, v => Assert.IsType<IfcOpeningElement>(v.RelatedOpeningElement));
+                using var model = IfcStore.Open(output);
+                var wall = Assert.Single(model.Instances.OfType<IfcWallStandardCase>());
+                // The window and the room the beam takes, each a box: six faces of two triangles.
+                var voids = model.Instances.OfType<IIfcRelVoidsElement>().Where(r => r.RelatingBuildingElement == wall).ToList();
+                Assert.Equal(2, voids.Count);
+                Assert.All(voids, v => Assert.IsType<IfcOpeningElement>(v.RelatedOpeningElement));
+                Assert.All(voids, v => Assert.Equal(12, ((IfcFacetedBrep)((IfcOpeningElement)v.RelatedOpeningElement).Representation.Representations[0].Items[0]).Outer.CfsFaces.Count));
+            }
         }
     
         [Fact]

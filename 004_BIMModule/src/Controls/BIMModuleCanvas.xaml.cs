@@ -112,6 +112,7 @@ namespace BIMModule.Controls
 
         internal void AddPolyLine(Polyline polyline)
         {
+            polyline.StrokeThickness = 1 / _currentZoom;
             this.Content.Children.Add(polyline);
         }
     }

@@ -49,8 +49,8 @@ namespace BIMModule.Helpers
             IfcStyleColorResolver.SetModel(model);
             try
             {
-                // A failure here is only shown in a message box, not rethrown; the rest of the
-                // load still runs if the context object was created before the failure.
+                // A failure here is shown in a message box, not rethrown; the load then stops
+                // with the empty building.
                 modelContext = new Xbim3DModelContext(model, "model");
                 SetDeflection(model);
                 // Geometry is tessellated only when the store has none yet, so deflection settings
@@ -63,10 +63,9 @@ namespace BIMModule.Helpers
                 logMessage.AppendLine($"Error creating geometry context of '{fileName}' {ex.StackTrace}.");
                 Exception ex2 = new Exception(logMessage.ToString(), ex);
                 MessageBox.Show(ex2.ToString());
+                modelContext = null;
             }
 
-            // modelContext is static, so after one successful load this check no longer catches a
-            // failed constructor on a later file.
             if (modelContext == null) return building;
 
 
@@ -161,7 +160,7 @@ namespace BIMModule.Helpers
         private static async Task ProcessIfcModelAsync(IfcStore model, Building buildingRef)
         {
             // Get application information
-            string creatingApp = model.Header.CreatingApplication.ToString() ?? "Unknown";
+            string creatingApp = model.Header.CreatingApplication?.ToString() ?? "Unknown";
 
             // Output creator info
             Trace.WriteLine("Created by: " + creatingApp);

@@ -299,7 +299,12 @@ namespace BIMModule.Helpers
                 ClearMouseOverNodes(sender, EventArgs.Empty);
                 return;
             }
-            if (_highlightedNodes.Contains(node) || node.Equals(_mouseOverNode)) return;
+            if (node.Equals(_mouseOverNode)) return;
+            if (_highlightedNodes.Contains(node))
+            {
+                ClearMouseOverNodes(sender, EventArgs.Empty);
+                return;
+            }
             RemoveDrawableIfcNodeFromHelix(node);
             node.SetMaterial(ObraNexColors.MouseOverColor);
             AddDrawableIfcNodeToHelix(node);
@@ -358,7 +363,7 @@ namespace BIMModule.Helpers
             set
             {
                 _showOpenings = value;
-                Building.HandleShowOpeningsChecked(value);
+                Building?.HandleShowOpeningsChecked(value);
                 RefreshDisplay();
             }
         }
@@ -368,7 +373,7 @@ namespace BIMModule.Helpers
             set
             {
                 _showOpeningsOnly = value;
-                Building.HandleShowOpeningsOnlyChecked(value);
+                Building?.HandleShowOpeningsOnlyChecked(value);
                 RefreshDisplay();
             }
         }
@@ -378,7 +383,7 @@ namespace BIMModule.Helpers
             set
             {
                 _showOpeningsExcluded = value;
-                Building.HandleShowOpeningsExcludedChecked(value);
+                Building?.HandleShowOpeningsExcludedChecked(value);
                 RefreshDisplay();
             }
         }

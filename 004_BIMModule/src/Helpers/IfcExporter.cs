@@ -688,6 +688,7 @@ namespace BIMModule.Helpers
             matUsage.OffsetFromReferenceLine = 150;
             var material = model.Instances.New<IfcMaterial>();
             material.Name = "some material2";
+            layer.Material = material;
 
             var relAssMat = model.Instances.New<IfcRelAssociatesMaterial>();
             relAssMat.RelatingMaterial = material;
@@ -926,21 +927,21 @@ namespace BIMModule.Helpers
         }
 
         /// <summary>
-        /// Checks that 'shapeRep' and its 'shapeRep.ContextOfItems' are not null and that 'shapeRep.RepresentationType' is not "Curve2D".
+        /// Checks that 'shapeRep' and its 'shapeRep.ContextOfItems' are not null and that a "Curve2D" 'shapeRep' lies in a two-dimensional context.
         /// </summary>
         /// <param name="shapeRep">The IfcShapeRepresentation to be verified.</param>
         /// <returns>Returns true if 'shapeRep' is valid, false otherwise.</returns>
         private static bool ValidateGeometricContext(IfcShapeRepresentation shapeRep)
         {
-            // Returns false when the representation or its context is missing, and also for any
-            // representation of type "Curve2D".
+            // Returns false when the representation or its context is missing, and for a
+            // representation of type "Curve2D" whose context is not two-dimensional.
             if (shapeRep == null || shapeRep.ContextOfItems == null)
             {
                 return false;
             }
             else
             {
-                if (shapeRep.RepresentationType == "Curve2D")
+                if (shapeRep.RepresentationType == "Curve2D" && (shapeRep.ContextOfItems as IfcGeometricRepresentationContext)?.CoordinateSpaceDimension != 2)
                 {
                     return false;
                 }

@@ -21,16 +21,16 @@ public static class IfcPropertyLoader
         var merged = new Dictionary<string, (IfcProperty Prop, bool FromType)>(StringComparer.OrdinalIgnoreCase);
 
         // Among the type's sets, the first with a given key stays and later ones are skipped.
-        foreach (var propDef in CollectTypePropertyDefinitions(ifcObject))
+        foreach (var definition in CollectTypePropertyDefinitions(ifcObject))
         {
-            TryAddDefinition(merged, propDef, node, inheritedFromType: true);
+            TryAddDefinition(merged, definition, node, inheritedFromType: true);
         }
 
         // Among the object's own sets, a repeated key removes the earlier entry, so the last one
         // wins.
         foreach (var propDef in CollectDefinesByProperties(ifcObject))
         {
-            TryAddDefinition(merged, propDef, node, inheritedFromType: false);
+            TryAddDefinition(merged, propDef.RelatingPropertyDefinition, node, inheritedFromType: false);
         }
 
         return merged.Count == 0 ? null : merged.Values.Select(v => v.Prop).ToList();
@@ -44,34 +44,31 @@ public static class IfcPropertyLoader
     }
 
     /// <summary>
-    /// Types that are not also IIfcObject contribute nothing, because their sets are gathered
-    /// through CollectDefinesByProperties.
+    /// A type object holds its sets itself (HasPropertySets), not through relations.
     /// </summary>
-    public static IEnumerable<IIfcRelDefinesByProperties> CollectTypePropertyDefinitions(IIfcObject ifcObject)
+    public static IEnumerable<IIfcPropertySetDefinitionSelect> CollectTypePropertyDefinitions(IIfcObject ifcObject)
     {
         foreach (var typeRel in ifcObject.IsTypedBy)
         {
             var typeObject = typeRel.RelatingType;
             if (typeObject == null) continue;
-            var typeAsObject = typeObject as IIfcObject;
-            if (typeAsObject == null) continue;
 
-            foreach (var rel in CollectDefinesByProperties(typeAsObject))
+            foreach (var definition in typeObject.HasPropertySets)
             {
-                yield return rel;
+                yield return definition;
             }
         }
     }
 
     private static void TryAddDefinition(
         Dictionary<string, (IfcProperty Prop, bool FromType)> merged,
-        IIfcRelDefinesByProperties propDef,
+        IIfcPropertySetDefinitionSelect definition,
         IfcNode node,
         bool inheritedFromType)
     {
         // Removing before the ContainsKey check is what lets an own set replace a type set. A type
         // set never replaces anything.
-        if (propDef.RelatingPropertyDefinition is IIfcPropertySet propertySet)
+        if (definition is IIfcPropertySet propertySet)
         {
             // A type set and an own set collide only if they share a GlobalId, or if both lack one
             // and have the same name.
@@ -88,7 +85,7 @@ public static class IfcPropertyLoader
             return;
         }
 
-        if (propDef.RelatingPropertyDefinition is IIfcElementQuantity quantitySet)
+        if (definition is IIfcElementQuantity quantitySet)
         {
             // Quantity keys use their own "q" prefixes, so a quantity set never replaces a
             // property set that has the same GlobalId or name.

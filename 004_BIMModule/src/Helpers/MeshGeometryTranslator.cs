@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using BIMModule.Types;
 namespace BIMModule.Helpers
@@ -14,7 +15,8 @@ namespace BIMModule.Helpers
         public static MeshGeometry3D TranslateMesh(MeshGeometry3D source, Vector3D delta)
         {
             // Only the positions are copied and shifted. Indices, normals and texture coordinates
-            // are shared with the source, because a pure translation leaves them unchanged.
+            // are taken frozen (shared when the source's are frozen, else copied), because a pure
+            // translation leaves them unchanged and freezing the mesh must not freeze the source's.
             var positions = new Point3DCollection(source.Positions.Count);
             foreach (var point in source.Positions)
                 positions.Add(new Point3D(point.X + delta.X, point.Y + delta.Y, point.Z + delta.Z));
@@ -23,9 +25,9 @@ namespace BIMModule.Helpers
             var translated = new MeshGeometry3D
             {
                 Positions = positions,
-                TriangleIndices = source.TriangleIndices,
-                Normals = source.Normals,
-                TextureCoordinates = source.TextureCoordinates
+                TriangleIndices = (Int32Collection)source.TriangleIndices?.GetAsFrozen(),
+                Normals = (Vector3DCollection)source.Normals?.GetAsFrozen(),
+                TextureCoordinates = (PointCollection)source.TextureCoordinates?.GetAsFrozen()
             };
             translated.Freeze();
             return translated;
@@ -33,14 +35,16 @@ namespace BIMModule.Helpers
 
         public static GeometryModel3D TranslateGeometryModel(GeometryModel3D model, Vector3D delta)
         {
-            // Models whose geometry is not a mesh are returned as the same instance, unshifted.
+            // Models whose geometry is not a mesh are returned unshifted, as a frozen copy when
+            // the model is not frozen. Materials and transforms are taken frozen the same way, so
+            // freezing a group of copies leaves the source models changeable.
             if (!(model.Geometry is MeshGeometry3D mesh))
-                return model;
+                return (GeometryModel3D)model.GetAsFrozen();
 
-            var translated = new GeometryModel3D(TranslateMesh(mesh, delta), model.Material)
+            var translated = new GeometryModel3D(TranslateMesh(mesh, delta), (Material)model.Material?.GetAsFrozen())
             {
-                BackMaterial = model.BackMaterial,
-                Transform = model.Transform
+                BackMaterial = (Material)model.BackMaterial?.GetAsFrozen(),
+                Transform = (Transform3D)model.Transform?.GetAsFrozen()
             };
             // The tag is copied onto the new model so picking and lookup by tag keep working on
             // the shifted copy.

@@ -284,7 +284,9 @@ namespace BIMModule.Helpers
                         reBarLstMapping.Add(pair.IfcReBar);
                     }
                     // The first bar of a group supplies the geometry. Every other bar adds its
-                    // entity label to MappingIds and its anchor offset from the first.
+                    // entity label to MappingIds and its anchor offset from the first. Bars with a
+                    // readable anchor go first, so that the first has one where any has.
+                    reBarLstMapping = reBarLstMapping.OrderBy(b => getFirstDirectrixVertex(b) == null).ToList();
                     var newReBar = new ReBar(reBarLstMapping[0]);
                     // 2) OffsetVektoren berechnen
                     var originVecs = new List<Vector3>();
@@ -293,10 +295,12 @@ namespace BIMModule.Helpers
                     for (int i = 0; i < reBarLstMapping.Count; i++)
                     {
                         var vec = getFirstDirectrixVertex(reBarLstMapping[i]);
-                        // A bar without a readable anchor adds no offset but is still added to
-                        // MappingIds.
+                        // A bar without a readable anchor, other than the first, has no offset and
+                        // is left out of MappingIds, so the offsets stay in step with the ids.
                         if (vec != null)
                             originVecs.Add(vec);
+                        else if (i > 0)
+                            continue;
                         if (i == 0)
                             continue;
                         newReBar.MappingIds.Add(reBarLstMapping[i].EntityLabel);

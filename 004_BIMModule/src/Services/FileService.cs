@@ -3,6 +3,7 @@ using BIMModule.Models.IfcProductModels;
 using BIMModule.Models.IfcProductModels._2DRepresentations;
 using BIMModule.Types;
 using Microsoft.Win32;
+using System.Globalization;
 using Xbim.Common;
 using Xbim.Ifc;
 using Xbim.Ifc4.Kernel;
@@ -59,15 +60,16 @@ namespace BIMModule.Services
         public async Task<Building> LoadIfcAsync(string fileName)
         {
             // The loader's progress callback is static and is set only for the duration of this
-            // load. It is cleared again afterwards, so later loads by other callers do not raise
-            // this service's event. If OpenIFCFile throws, the reset and the MRU update are both
+            // load. It is cleared again afterwards, also when OpenIFCFile throws, so later loads by
+            // other callers do not raise this service's event. If it throws, the MRU update is
             // skipped.
             BuildingLoader.ReportProgress = OnBuildingLoadProgressChanged;
             // Parsing runs on the thread pool so the WPF dispatcher stays responsive. Progress
             // callbacks therefore arrive on a background thread, and handlers must marshal to the
             // UI thread themselves.
-            var building = await Task.Run(() => BuildingLoader.OpenIFCFile(fileName));
-            BuildingLoader.ReportProgress = null;
+            Building building;
+            try { building = await Task.Run(() => BuildingLoader.OpenIFCFile(fileName)); }
+            finally { BuildingLoader.ReportProgress = null; }
             AddRecentFile(fileName);
             return building;
         }
@@ -317,7 +319,7 @@ namespace BIMModule.Services
         /// </summary>
         public void WriteMRUToRegistry()
         {
-            RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
+            using RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
 
             if (key != null)
             {
@@ -332,11 +334,10 @@ namespace BIMModule.Services
                 for (int i = 0; i < (_mruList.Count < MRU_COUNT ? _mruList.Count : MRU_COUNT); i++)
                 {
                     // The timestamp is the value name and the path is the data.
-                    // ReadExistingRecents parses the name back with DateTime.Parse. Both calls use
-                    // the current culture, so a culture change between runs can make the read
-                    // throw. Two entries with the same second-resolution text overwrite each
-                    // other.
-                    key.SetValue(_mruList[i].LastOpened.ToString(), _mruList[i].Path);
+                    // ReadExistingRecents parses the name back; both use the invariant culture,
+                    // so a culture change between runs does not matter. Two entries with the same
+                    // second-resolution text overwrite each other.
+                    key.SetValue(_mruList[i].LastOpened.ToString(CultureInfo.InvariantCulture), _mruList[i].Path);
                 }
             }
         }
@@ -346,7 +347,7 @@ namespace BIMModule.Services
         /// </summary>
         private void ReadRegistryKeys()
         {
-            RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
+            using RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
             if (key != null)
             {
                 _mruList = ReadExistingRecents(key);
@@ -364,8 +365,9 @@ namespace BIMModule.Services
             foreach (var name in valueNames)
             {
                 // A value that is not a string is kept under the placeholder path rather than
-                // dropped, so the entry count is preserved.
-                fileList.Add(new RecentFile(key.GetValue(name) as string ?? "parsing_err", DateTime.Parse(name)));
+                // dropped; a name that is no date is skipped.
+                if (!DateTime.TryParse(name, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastOpened)) continue;
+                fileList.Add(new RecentFile(key.GetValue(name) as string ?? "parsing_err", lastOpened));
             }
 
             return fileList;
@@ -377,7 +379,7 @@ namespace BIMModule.Services
         /// <returns></returns>
         private bool CheckRegistryKeys()
         {
-            RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
+            using RegistryKey? key = Registry.CurrentUser.OpenSubKey(REGISTRY_KEY_PATH, true);
 
             if (key == null) return false;
 
@@ -389,7 +391,7 @@ namespace BIMModule.Services
         /// </summary>
         private void CreateRegistryKeys()
         {
-            Registry.CurrentUser.CreateSubKey(REGISTRY_KEY_PATH, true);
+            Registry.CurrentUser.CreateSubKey(REGISTRY_KEY_PATH, true).Dispose();
         }
 
         private List<CrossSection> CalculateCrossSections(Building building, IEnumerable<CuttingPlane> planes)

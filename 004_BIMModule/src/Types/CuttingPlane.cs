@@ -50,6 +50,8 @@ public class CuttingPlane
 
 	public override bool Equals(object? obj)
 	{
+		if (obj is CuttingPlane plane)
+			obj = (GeometryModel3D)plane;
 		if (!(obj is GeometryModel3D other))
 		{
 			return false;

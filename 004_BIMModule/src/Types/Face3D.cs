@@ -43,6 +43,9 @@ namespace BIMModule.Types
                 else
                 {
                     Transform3DGroup tr_grp = new Transform3DGroup();
+                    // The earlier transform stays first, so the rotation from the previous normal
+                    // turns the face where it stands.
+                    tr_grp.Children.Add(Transform);
 
                     // Step 1: Get face centroid
                     Point3 faceCentroid = GetFaceCentroid();
@@ -58,7 +61,7 @@ namespace BIMModule.Types
                     tr_grp.Children.Add(rotationMatrix);
 
                     // Step 3.1: Get the centroid after rotating the mesh
-                    Point3 modifiedFaceCenter = GetRotatedCentroid(rotationMatrix);
+                    Point3 modifiedFaceCenter = GetRotatedCentroid(tr_grp);
 
 
                     // Step 4: Move actual face centroid into project target center on the target plane
@@ -67,8 +70,6 @@ namespace BIMModule.Types
                     Transform3D translationMatrix = new TranslateTransform3D(newVec.X, newVec.Y, newVec.Z);
                     tr_grp.Children.Add(translationMatrix);
 
-                    // This replaces any earlier transform, so each re-orientation starts from the
-                    // untransformed mesh.
                     Transform = tr_grp;
                     // Stored last so the rotation above still reads the previous normal.
                     _plane = value;
@@ -310,8 +311,8 @@ namespace BIMModule.Types
                 else
                 {
                     // Find any perpendicular axis for 180° rotation
-                    axis = new Vector3(1, 0, 0);
-                    // A zero w with axis (1,0,0) is a 180° turn about X.
+                    axis = oldNormal.GetPerpendicularVector().Normalized();
+                    // A zero w is a 180° turn about the axis.
                     return new Quaternion(axis.X, axis.Y, axis.Z, 0);
                 }
             }
@@ -336,6 +337,6 @@ namespace BIMModule.Types
             );
         }
 
-        internal static Face3D Default = new Face3D(new MeshGeometry3D());
+        internal static Face3D Default = new Face3D(new MeshGeometry3D { Positions = { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0) }, TriangleIndices = { 0, 1, 2 } });
     }
 }

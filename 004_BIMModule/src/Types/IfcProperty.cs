@@ -114,11 +114,10 @@ namespace BIMModule.Types
 
             if (Children != null)
             {
-                // Only direct children are added here; their own Children lists are not turned
-                // into tree items.
+                // Each child brings its own children along.
                 foreach (var childProp in Children)
                 {
-                    PropertyTreeItem cItem = new PropertyTreeItem(childProp, Visibility.Hidden, treeItem);
+                    PropertyTreeItem cItem = childProp.ToPropertyTreeItem(treeItem);
                     treeItem.AddChild(cItem);
                 }
             }

@@ -19,10 +19,10 @@ namespace BIMModule.Types
             Brush brush = new SolidColorBrush(col);
             Material material;
 
-            // Specular takes precedence over reflection, and reflection over diffuse. A specular
-            // factor of 0.5 gives a specular power of 50.
+            // Specular takes precedence over reflection, and reflection over diffuse; a specular
+            // layer lies on a diffuse base. A specular factor of 0.5 gives a specular power of 50.
             if (color.SpecularFactor > 0)
-                material = new SpecularMaterial(brush, color.SpecularFactor * 100);
+                material = new MaterialGroup { Children = { new DiffuseMaterial(brush), new SpecularMaterial(brush, color.SpecularFactor * 100) } };
 
             else if (color.ReflectionFactor > 0)
                 material = new EmissiveMaterial(brush);

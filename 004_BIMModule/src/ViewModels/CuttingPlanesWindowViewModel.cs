@@ -20,6 +20,12 @@ namespace BIMModule.ViewModels
 
         public CuttingPlanesWindowViewModel()
         {
+            // The instance this one replaces stops collecting planes.
+            if (ViewModelLocator.CuttingPlanesViewModel != null)
+            {
+                RayCastManager.OnCuttingPlaneAdded -= ViewModelLocator.CuttingPlanesViewModel.AddCutplane;
+                ManualCuttingPlaneVIew.OnCuttingPlaneAdded -= ViewModelLocator.CuttingPlanesViewModel.AddCutplane;
+            }
             RayCastManager.OnCuttingPlaneAdded += AddCutplane;
             ManualCuttingPlaneVIew.OnCuttingPlaneAdded += AddCutplane;
         }

@@ -177,10 +177,11 @@ namespace BIMModule.Views
 
             CuttingPlanesViewModel.CuttingPlanes.RemoveAt(_selectedCutPlaneIndex);
 
-            // Keeps the same index, which now refers to the plane after the deleted one.
+            // Keeps the same index, which now refers to the plane after the deleted one, or the
+            // new last plane when the last one was deleted.
             if (ViewModelLocator.CuttingPlanesViewModel.CuttingPlanes.Count > 0 && _selectedCutPlaneIndex > 0)
             {
-                SelectItem(_selectedCutPlaneIndex);
+                SelectItem(Math.Min(_selectedCutPlaneIndex, ViewModelLocator.CuttingPlanesViewModel.CuttingPlanes.Count - 1));
             }
             else if (ViewModelLocator.CuttingPlanesViewModel.CuttingPlanes.Count > 0)
             {
@@ -196,10 +197,10 @@ namespace BIMModule.Views
         // Close window
         private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
-            // Unlike BtnClose_Click, this does not refresh the display.
             Hide();
             _mainWindow.HandleCuttingPlaneWindowClosed();
             DisplayManager.CutPlanesVisible = false;
+            DisplayManager.RefreshDisplay();
         }
 
         private void CutPlane_Selected(object sender, RoutedEventArgs e)

@@ -40,8 +40,8 @@ namespace BIMModule.Views
             }
             else
             {
-                // Any blank or non-numeric field ends here with an exception.
-                throw new Exception("fields not OK");
+                // Any blank or non-numeric field ends here, and the window stays open.
+                MessageBox.Show("Please enter a number in each field.");
             }
         }
 

@@ -90,9 +90,11 @@ namespace BIMModule.Models.CADModels
         public static CADOpening FromDxfObject(DxfObject openingObj, string stage, EOpeningType openingType)
         {
             var contour = new List<Point3>();  // wall cross-section
-            // Stops one vertex short, so a polyline that repeats its first point at the end is not
-            // closed twice; a polyline without that repeat loses its last real vertex.
-            for (int i = 0; i < ((Polyline2D)openingObj).Vertexes.Count - 1; i++)
+            // A polyline that repeats its first point at the end stops one vertex short, so it is
+            // not closed twice.
+            var vertexes = ((Polyline2D)openingObj).Vertexes;
+            int count = vertexes.Count > 1 && vertexes[vertexes.Count - 1].Position.Equals(vertexes[0].Position) ? vertexes.Count - 1 : vertexes.Count;
+            for (int i = 0; i < count; i++)
             {
                 contour.Add(new Point3(((Polyline2D)openingObj).Vertexes[i].Position.X, ((Polyline2D)openingObj).Vertexes[i].Position.Y, 0));
             }

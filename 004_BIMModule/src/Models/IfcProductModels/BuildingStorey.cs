@@ -94,8 +94,8 @@ public class BuildingStorey : IfcNode
         var uncoveredOpenings = GetUncoveredOpenings(result);
 
         // Each pass adds a plane through the first uncovered opening, which must then count as
-        // covered, so the list shrinks every pass. An opening with zero height can never be
-        // crossed strictly and would keep this loop running.
+        // covered, so the list shrinks every pass. An opening with zero height has nothing to cut
+        // and counts as covered.
         while (uncoveredOpenings.Any())
         {
             result.Add(GetAdditionalCuttingPlane(uncoveredOpenings));
@@ -138,7 +138,7 @@ public class BuildingStorey : IfcNode
                 // Strict comparison: a plane lying exactly on an opening's bottom or top edge does
                 // not cover it. Plane D is taken as a height, matching the Up normal used when
                 // planes are built here.
-                if (cutPlane.D > opening.Bounds.Zmin && cutPlane.D < opening.Bounds.Zmax)
+                if (cutPlane.D > opening.Bounds.Zmin && cutPlane.D < opening.Bounds.Zmax || opening.Bounds.GetSizeZ() <= 0)
                 {
                     result.Remove(opening);
                 }

@@ -114,7 +114,7 @@ namespace BIMModule.Models.IfcProductModels
                 return;
 
             IIfcCurve directrix = sweptDiskSolid.Directrix;
-            if (directrix is IIfcTrimmedCurve)
+            if (directrix is IIfcTrimmedCurve && ((IIfcTrimmedCurve)directrix).BasisCurve is IIfcLine)
             {
                 Segment s = getSegment((IIfcTrimmedCurve)directrix);
                 Segments.Add(s);
@@ -286,12 +286,8 @@ namespace BIMModule.Models.IfcProductModels
                        TryPointFromTrimSelect(trimB, basisLine, out end)))
                 return false;
 
-            // With SenseAgreement false the curve runs from Trim2 to Trim1, so ends are swapped to
-            // keep travel direction.
-            if (!trimmedCurve.SenseAgreement)
-            {
-                (start, end) = (end, start);
-            }
+            // The trimmed curve runs from Trim1 to Trim2 whatever its SenseAgreement, which only
+            // tells whether that is the basis line's own direction.
             return true;
         }
 
@@ -456,6 +452,7 @@ namespace BIMModule.Models.IfcProductModels
             if (context == null)
                 return;
             ClearGeneratedMeshes();
+            transformations.Clear();
             ApplyResolvedIfcDisplayColor();
             InvalidateEdges();
             Model3DGroup mInclOpen = new Model3DGroup();
@@ -468,9 +465,8 @@ namespace BIMModule.Models.IfcProductModels
                 {
                     var transform = shapeInstance.Transformation;
 
-                    // Transposed into netDxf layout with translation in the fourth column;
-                    // transformations keeps growing on every regeneration, but only index 0 is
-                    // read.
+                    // Transposed into netDxf layout with translation in the fourth column; only
+                    // index 0 is read.
                     transformations.Add(new Matrix4(transform.M11, transform.M21, transform.M31, transform.OffsetX,
                         transform.M12, transform.M22, transform.M32, transform.OffsetY,
                         transform.M13, transform.M23, transform.M33, transform.OffsetZ,

@@ -233,12 +233,12 @@ namespace BIMModule.ViewModels.TreeItem
                     Expandable = Visibility.Visible;
                 }
 
-                // When a composite slab also has openings, this replaces the sub-slab children
-                // list, so only the openings remain as children.
+                // A composite slab with openings keeps its sub-slabs and lists the openings after
+                // them.
                 if (temp.Openings != null && Enumerable.Any(temp.Openings))
                 {
                     // handle the openings
-                    Children = new List<TreeItem>();
+                    Children ??= new List<TreeItem>();
                     foreach (Opening item in temp.Openings)
                     {
                         AddChild(new BuildingTreeItem(item, BuildingRef, this));
@@ -402,7 +402,6 @@ namespace BIMModule.ViewModels.TreeItem
             BuildingTreeItem? bobj = obj as BuildingTreeItem;
             if (bobj != null)
             {
-                // Name and DerivedFrom are ignored here but are part of the hash code.
                 if (Id == bobj.Id && Type == bobj.Type)
                     return true;
             }
@@ -412,9 +411,8 @@ namespace BIMModule.ViewModels.TreeItem
 
         public override int GetHashCode()
         {
-            // Nodes without DerivedFrom use a fixed marker in place of a GlobalID.
-            var temp = this.DerivedFrom == null ? "no_GID" : this.DerivedFrom.GlobalID.ToString();
-            return (Id.ToString() + temp + Type + Name).GetHashCode();
+            // The same fields as Equals, so equal items hash alike.
+            return (Id.ToString() + Type).GetHashCode();
         }
 
 
