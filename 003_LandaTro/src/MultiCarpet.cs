@@ -240,7 +240,7 @@ namespace LandaTro
             string opat = Path.GetDirectoryName(AllEle[0].OrigPath) + "\\filer.tmp";
 
             var ende = Encoding.GetEncoding("Windows-1250");
-            StreamWriter sw = new StreamWriter(opatKomb, false,ende);
+            using StreamWriter sw = new StreamWriter(opatKomb, false,ende);
 
             int maxMassm = RegMgr.ReadInt("MaxMassm", 100);
             // Bar count and carpet count stay effectively unlimited unless the IsTesting registry

@@ -61,25 +61,30 @@ namespace LandaTro
             int nrOk = nrFiles;
             // Each ReadChar consumes two bytes, so the offset always advances by 2.
             pos += 2;
-            for (int i_tec = 0; i_tec < nrFiles; i_tec++)
+            try
             {
-                int pathlength = mmVA.ReadChar(pos);
-                pos += 2;
-                int realpathlength = pathlength;
-
-                string tecpath = "";
-                for (int i_chars = 0; i_chars < pathlength; i_chars++)
+                for (int i_tec = 0; i_tec < nrFiles; i_tec++)
                 {
-                    char ch = mmVA.ReadChar(pos);
+                    int pathlength = mmVA.ReadChar(pos);
                     pos += 2;
-                    tecpath += ch.ToString();
+                    int realpathlength = pathlength;
+
+                    string tecpath = "";
+                    for (int i_chars = 0; i_chars < pathlength; i_chars++)
+                    {
+                        char ch = mmVA.ReadChar(pos);
+                        pos += 2;
+                        tecpath += ch.ToString();
+                    }
+                    ConvertOne(tecpath);
                 }
-                // A conversion that throws leaves the view and the mapping open, because the
-                // disposes below are not reached.
-                ConvertOne(tecpath);
             }
-            mmVA.Dispose();
-            shared_mem.Dispose();
+            finally
+            {
+                // Also reached when a conversion throws, so the view and the mapping are released.
+                mmVA.Dispose();
+                shared_mem.Dispose();
+            }
 
             return nrFiles;
         }

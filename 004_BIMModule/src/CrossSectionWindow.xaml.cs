@@ -152,9 +152,8 @@ namespace BIMModule
             TreeViewItem treeViewItem = VisualUpwardSearch(e.OriginalSource as DependencyObject);
             if (treeViewItem != null)
             {
-                // Delete is disabled on every right-click that hits an item, so the context menu
-                // never offers it here; Space and the handler still reach DeleteItem.
-                ContextMenuItemDelete.IsEnabled = false;
+                // Delete is offered for the items DeleteItem acts on: those in the "WRONG_NODES" group.
+                ContextMenuItemDelete.IsEnabled = (treeViewItem.Parent as TreeViewItem)?.Tag as string == "WRONG_NODES";
                 // Focusing the item selects it, so the context menu commands act on the clicked
                 // item and not on the previous selection.
                 treeViewItem.Focus();
