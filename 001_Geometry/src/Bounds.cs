@@ -132,19 +132,19 @@ namespace Geometry {
         }
         /// <summary>
         /// The contour must be non-empty, because Enumerable.Min and Max throw on an empty
-        /// sequence. The Z values taken from extlength and 0 are overwritten by the contour's own Z
+        /// sequence. The Z values taken from extLength and 0 are overwritten by the contour's own Z
         /// minimum and maximum.
         /// </summary>
-        public Bounds3D(List<Point3> body1contour, double extlength) {
+        public Bounds3D(List<Point3> contour, double extLength) {
             this.Reset();
-            Zmax = extlength;
+            Zmax = extLength;
             Zmin = 0;
-            Xmin = body1contour.Min(p => p.X);
-            Xmax = body1contour.Max(p => p.X);
-            Ymin = body1contour.Min(p => p.Y);
-            Ymax = body1contour.Max(p => p.Y);
-            Zmin = body1contour.Min(p => p.Z);
-            Zmax = body1contour.Max(p => p.Z);
+            Xmin = contour.Min(p => p.X);
+            Xmax = contour.Max(p => p.X);
+            Ymin = contour.Min(p => p.Y);
+            Ymax = contour.Max(p => p.Y);
+            Zmin = contour.Min(p => p.Z);
+            Zmax = contour.Max(p => p.Z);
 
         }
 

@@ -17,9 +17,7 @@ namespace Geometry {
             LineVec = segment.vDirection;
         }
         public static Line From2Points(Point3 p1, Point3 p2) {
-            Vector3 lineVec = new Vector3(p1, p2);
-            Point3 linePoint = p1;
-            return new Line(linePoint, lineVec);
+            return new Line(p1, new Vector3(p1, p2));
         }
         /// <summary>
         /// Lines are equal when the other base point lies on this line and the directions are
@@ -58,7 +56,7 @@ namespace Geometry {
             float wmul = (float)(w * crossProduct);
             if (Math.Abs(wmul) < Utils.Epsilon && crossProduct.sqrMagnitude() > Utils.Epsilon) {
                 float t = (float)(crossProductW * crossProduct) / (float)(crossProduct.sqrMagnitude());
-                intersection = line.LinePoint + new Point3(line.LineVec * (double)t);
+                intersection = line.LinePoint + new Point3(line.LineVec * t);
                 intersection.Round();
                 return true;
             }

@@ -28,10 +28,7 @@ namespace Geometry {
             CalculateLength();
         }
         public Segment Clone() {
-            Point3 p1 = this.P1.Clone();
-            Point3 p2 = this.P2.Clone();
-            Segment clon = new Segment(p1, p2);
-            return clon;
+            return new Segment(this.P1.Clone(), this.P2.Clone());
         }
         public void Reverse() {
             Point3 temp = this.P1.Clone();
@@ -109,7 +106,7 @@ namespace Geometry {
                 merged = new Segment(s1.P2, s2.P2);
                 return true;
             } else if (s1.P1.Equals(s2.P2)) {
-                merged = new Segment(s1.P2, s2.P1); ;
+                merged = new Segment(s1.P2, s2.P1);
                 return true;
             } else if (s1.P2.Equals(s2.P1)) {
                 merged = new Segment(s1.P1, s2.P2);
@@ -134,8 +131,8 @@ namespace Geometry {
         public bool IntersectWith(Segment segment, out Point3 intersection) {
             intersection = Point3.Origin;
             Point3 inters;
-            bool interSur = (this.GetLine().IntersectWithLine(segment.GetLine(), out inters));
-            if (interSur) {
+            bool linesIntersect = this.GetLine().IntersectWithLine(segment.GetLine(), out inters);
+            if (linesIntersect) {
                 bool onThis = OnSegment(this, inters);
                 bool onOther = OnSegment(segment, inters);
                 if(onThis && onOther) {

@@ -19,14 +19,8 @@ namespace Geometry {
 
             EarClipping earClip = new EarClipping();
             earClip.SetPoints(contourPoints);
-            List<Vector3m> results = new List<Vector3m>();
-            try {
-                earClip.Triangulate();
-            } catch (Exception) {
-
-                throw;
-            }
-            results = earClip.Result;
+            earClip.Triangulate();
+            List<Vector3m> results = earClip.Result;
             // The result is a flat list of corners, three per triangle.
             if (results.Count < 3 || results.Count % 3 != 0) {
                 throw new InvalidOperationException("The triangulation did not produce a valid number of points.");

@@ -28,17 +28,13 @@ namespace Geometry
         /// </summary>
         public static List<Segment>? Union(List<Segment>? shape1, List<Segment>? shape2)
         {
-            List<Segment> returnLst = new List<Segment>();
-
             PathsD pathD1 = SegmentLstToPathsD(shape1);
             PathsD pathD2 = SegmentLstToPathsD(shape2);
 
             // NonZero fill with precision 2, so Clipper rounds coordinates to two decimal places
             // before uniting.
             PathsD unitedShapes = Clipper.Union(pathD1, pathD2, FillRule.NonZero, 2);
-            returnLst = PathsDToSegmentLst(unitedShapes);
-
-            return returnLst;
+            return PathsDToSegmentLst(unitedShapes);
         }
 
         /// <summary>
@@ -223,7 +219,6 @@ namespace Geometry
        
         public static List<Segment>? Intersect(List<Segment>? clip, List<Segment>? subject)
         {
-            List<Segment> intersection = new List<Segment>();
             if (clip == null) clip = new List<Segment>();
             if (subject == null) subject = new List<Segment>();
 
@@ -275,8 +270,8 @@ namespace Geometry
         {
             Point3 returnPoint = new Point3(Double.MinValue, Double.MinValue, Double.MinValue);
 
-            Line secline = new Line(point, Vector3.Up());
-            Point3? intersect = plane.IntersectLine(secline);
+            Line verticalLine = new Line(point, Vector3.Up());
+            Point3? intersect = plane.IntersectLine(verticalLine);
             if (intersect != null)
             {
                 returnPoint = intersect;

@@ -94,7 +94,7 @@ namespace Geometry
         }
         public bool IsNormalized()
         {
-            if (Math.Abs(GetLength() - 1) < 0.001) return true;
+            if (Math.Abs(GetLength() - 1) < Utils.Epsilon) return true;
             return false;
         }
         static private bool isNullVector(Vector3 v)
@@ -141,10 +141,10 @@ namespace Geometry
         /// </summary>
         public bool isNegativeTo(Vector3 v)
         {
-            Vector3 spVec = this.Normalized();
-            Vector3 otherVec = v.Normalized();
+            Vector3 direction = this.Normalized();
+            Vector3 otherDirection = v.Normalized();
             
-            if ((spVec+otherVec).Equals(NullVec)) return true;
+            if ((direction+otherDirection).Equals(NullVec)) return true;
             return false;
         }
         public Point3 ToPoint3()
