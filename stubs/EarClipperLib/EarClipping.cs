@@ -1,5 +1,5 @@
 // Replacement for the EarClipperLib library, which no registry here serves: the members that
-// 001_Geometry calls, written for this project. Ear clipping of one simple planar polygon in exact
+// Geometry calls, written for this project. Ear clipping of one simple planar polygon in exact
 // ERational arithmetic; the polygon may lie in any plane and run either way round.
 using System;
 using System.Collections.Generic;
