@@ -178,10 +178,10 @@ namespace WelroTix {
                 MemBitmap?.Dispose();
                 MemBitmap = svgDoc.Draw();
             } catch (Exception ex) {
-                string Text = string.Format("Fehler!! korrigieren Sie die Parameter!");
-                Text += ex.Message;
+                string message = "Fehler!! korrigieren Sie die Parameter!";
+                message += ex.Message;
                 MemBitmap = null;
-                MessageBox.Show(Text);
+                MessageBox.Show(message);
                 return;
             }
             svgWn.Refresh();
@@ -407,7 +407,7 @@ namespace WelroTix {
             int DS = 525;
             for (int i = 0; i < MaxBand; i++) {
                 double dx = acp.ConvX(525 + i * 1550) * pixpermmX;
-                float yposb = (float)((float)(WView.Height) - Xmargin);
+                float yposb = (float)WView.Height - Xmargin;
                 if (renderBandNr) {
                     var TNr = TextMask.TextV2((i + 1).ToString(), new PointF((float)dx, yposb),
                         eHorAlign.Center, eVerAlign.Bottom, 0, 0, 1.0f);
@@ -617,13 +617,13 @@ namespace WelroTix {
         }
 
         private void settings_Click(object sender, EventArgs e) {
-            var oldlg = MProgUtils.RegMgr.ReadInt("LangIndex", 0);
-            settingsdlg lol = new settingsdlg();
-            lol.ShowDialog();
+            var langIndex = MProgUtils.RegMgr.ReadInt("LangIndex", 0);
+            settingsdlg dialog = new settingsdlg();
+            dialog.ShowDialog();
             // The UI is translated again only if the dialog changed the stored language index.
-            if (oldlg!= MProgUtils.RegMgr.ReadInt("LangIndex", 0)) {
-                oldlg = MProgUtils.RegMgr.ReadInt("LangIndex", 0);
-                XL.MainDlg(this, true, oldlg);
+            if (langIndex!= MProgUtils.RegMgr.ReadInt("LangIndex", 0)) {
+                langIndex = MProgUtils.RegMgr.ReadInt("LangIndex", 0);
+                XL.MainDlg(this, true, langIndex);
             }
         }
 
@@ -657,13 +657,12 @@ namespace WelroTix {
         }
 
         private void swgWn_MouseDown(object sender, MouseEventArgs e) {
-            MouseEventArgs me = e as MouseEventArgs;
-            if (me.Button == MouseButtons.Middle) {
+            if (e.Button == MouseButtons.Middle) {
                 // Only the first press records the start point, so repeated MouseDown events
                 // during a drag do not reset it.
                 if (!mousePressed) {
                     mousePressed = true;
-                    mouseDown_Loc = me.Location;
+                    mouseDown_Loc = e.Location;
                     mouseDown_startX = this.imgOffset.X;
                     mouseDown_startY = this.imgOffset.Y;
                     svgWn.Cursor = Cursors.SizeAll;
@@ -676,10 +675,8 @@ namespace WelroTix {
         }
 
         private void swgWn_MouseMove(object sender, MouseEventArgs e) {
-            MouseEventArgs me = e as MouseEventArgs;
-            Point mousePos = me.Location;
-            if (me.Button == MouseButtons.Middle) { //move image
-                Point Mloc = me.Location;
+            if (e.Button == MouseButtons.Middle) { //move image
+                Point Mloc = e.Location;
                 int deltaX = Mloc.X - this.mouseDown_Loc.X;
                 int deltaY = Mloc.Y - this.mouseDown_Loc.Y;
                 // Panning only moves the cached bitmap relative to where the middle button was
