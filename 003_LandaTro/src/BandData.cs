@@ -29,9 +29,7 @@ namespace LandaTro
         {
             double diam = (carp.TecComment_spiraldiam > 0) ? carp.TecComment_spiraldiam : 0.012;
             double length = (carp.TecComment_spirallen > 0) ? carp.TecComment_spirallen : 1.2;
-            double fika = carp.getfikgm(diam);
-            double ret = length * fika;
-            return ret;
+            return length * carp.getfikgm(diam);
         }
 
         /// <summary>

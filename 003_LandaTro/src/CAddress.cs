@@ -84,10 +84,10 @@ namespace LandaTro
         /// followed by a space, so "12345 Bad Ort" gives Ort "Bad Ort ". With a single part PLZ and
         /// Ort keep their earlier values.
         /// </summary>
-        public void SetPlzAndOrt(string plzando)
+        public void SetPlzAndOrt(string plzAndOrt)
         {
-            PLZAndOrt = plzando;
-            string[] split = plzando.Split(' ');
+            PLZAndOrt = plzAndOrt;
+            string[] split = plzAndOrt.Split(' ');
             int len = split.Length;
             if (len > 2)
             {

@@ -84,8 +84,8 @@ namespace LandaTro
                 orderInfo.InnerText = btNr;
                 Order.AppendChild(orderInfo);
 
-                    string postfix3 = "GenericOrderInfo";
-                orderInfo = doc.CreateElement(string.Empty, postfix3 + "01", schema);
+                string genericInfoPrefix = "GenericOrderInfo";
+                orderInfo = doc.CreateElement(string.Empty, genericInfoPrefix + "01", schema);
                 orderInfo.InnerText = cp.BtData.ProjBez;
                 Order.AppendChild(orderInfo);
 

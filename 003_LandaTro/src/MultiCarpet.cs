@@ -119,37 +119,37 @@ namespace LandaTro
         }
 
         /// <summary>
-        /// Returns null when inner_Bot can be combined into outher_Top. Otherwise it returns the
+        /// Returns null when inner_Bot can be combined into outer_Top. Otherwise it returns the
         /// first limit broken, checked in order: layer, carpet count, kg/m, length, bar count,
         /// range.
         /// </summary>
         static string CombineError(
             Carpet inner_Bot,
-            Carpet outher_Top,
+            Carpet outer_Top,
             double maxlen, int maxkgm, int maxpc, int maxelepc)
         {
-            if (inner_Bot.LageIndex() != outher_Top.LageIndex())
-                return string.Format("Different reinforcement layers");
-            double bots_Weight = inner_Bot.Weight + outher_Top.Weight;
+            if (inner_Bot.LageIndex() != outer_Top.LageIndex())
+                return "Different reinforcement layers";
+            double bots_Weight = inner_Bot.Weight + outer_Top.Weight;
             // Lengths are added with a 300 gap and truncated to whole metres for the limit check.
             // Example: 20000 + 25800 + 300 gives 46.
-            int Elementlength = (inner_Bot.Length_i + outher_Top.Length_i + 300) / 1000;
-            int Fullstablen = inner_Bot.Bars.Count + outher_Top.Bars.Count;
+            int Elementlength = (inner_Bot.Length_i + outer_Top.Length_i + 300) / 1000;
+            int barCount = inner_Bot.Bars.Count + outer_Top.Bars.Count;
             int topsfirstQuer;
-            int quers = outher_Top.FirstRowMaxLen(out topsfirstQuer);
+            int quers = outer_Top.FirstRowMaxLen(out topsfirstQuer);
             int innerWidth = inner_Bot.Width_i;
             int elementOffset = 1;
             innerWidth -= elementOffset;
             // A multicarpet that already holds maxelepc children is refused, whatever its weight
             // or length.
-            if (outher_Top.SubCarps.Count == maxelepc) return string.Format("maximal {0} carpets in multicarpet  ", maxelepc);
+            if (outer_Top.SubCarps.Count == maxelepc) return string.Format("maximal {0} carpets in multicarpet  ", maxelepc);
             // Combined weight per metre, taken over the outer carpet's width. Example: 900 kg over
             // a width of 12000 gives 75 kg/m.
-            double electeo = bots_Weight * 1000.0 / outher_Top.Width_i;
-            if (electeo > maxkgm) return string.Format("combined weight would be {0:0} kg/m (max is {1} kg/m)", electeo, maxkgm);
+            double kgPerM = bots_Weight * 1000.0 / outer_Top.Width_i;
+            if (kgPerM > maxkgm) return string.Format("combined weight would be {0:0} kg/m (max is {1} kg/m)", kgPerM, maxkgm);
             if (Elementlength > maxlen) return string.Format("combined length would be {0}", Elementlength);
-            if (Fullstablen > maxpc) return string.Format("combined bar count would be {0}", Fullstablen);
-            Stab3d sb = outher_Top.AppendingRange();
+            if (barCount > maxpc) return string.Format("combined bar count would be {0}", barCount);
+            Stab3d sb = outer_Top.AppendingRange();
             int offsetOfInnerLeft = inner_Bot.GetXBaseValue() - sb.QuerMas;
             // An inner carpet starting less than TolerancebyCover left of the range counts as
             // aligned. Further left, it is moved 1550 to the right, in the same way as
@@ -165,11 +165,11 @@ namespace LandaTro
             //even if innerts stars at x=49 m, it still can reach 98m. Abort only if it cannot reach end of ele even after shift!
             if (inner_Bot.Width_i + offsetOfInnerLeft - TolerancebyCover > sb.Len)
                 return string.Format("Relevant range for carpet {0} from: X={1}..{2} len = {3} inner width: {4} + ({5}) Inner carpet must be smaller than outher!",
-                    outher_Top.CombiPosTxt(), sb.QuerMas, sb.QuerMas + sb.Len, sb.Len, inner_Bot.Width_i, offsetOfInnerLeft);
+                    outer_Top.CombiPosTxt(), sb.QuerMas, sb.QuerMas + sb.Len, sb.Len, inner_Bot.Width_i, offsetOfInnerLeft);
             // Toleranz soll innere Matte wegen Überdeckung kleiner sein muessen
             if (inner_Bot.Width_i - TolerancebyCover > sb.Len)
                 return string.Format("Relevant range for carpet {0} from: X={1}..{2} len = {3} inner width: {4}",
-                    outher_Top.CombiPosTxt(), sb.QuerMas, sb.QuerMas + sb.Len, sb.Len, inner_Bot.Width_i);
+                    outer_Top.CombiPosTxt(), sb.QuerMas, sb.QuerMas + sb.Len, sb.Len, inner_Bot.Width_i);
             return null; // all ok!
         }
 
@@ -222,33 +222,32 @@ namespace LandaTro
                 Positions.Add(e.PosInt());
 
             }
-            int tocont = 0;
+            int lastPosition = 0;
             posstr = "";
-            List<int> pll = new List<int>();
-            // Builds pll in ascending position order. Only positions above 0 are taken, since
-            // tocont starts at 0.
+            List<int> sortedPositions = new List<int>();
+            // Builds sortedPositions in ascending position order. Only positions above 0 are taken, since
+            // lastPosition starts at 0.
             while (true)
             {
-                int fn = NxtIndx(Positions, tocont);
+                int fn = NxtIndx(Positions, lastPosition);
                 if (fn == -1) break;
-                tocont = Positions[fn];
+                lastPosition = Positions[fn];
                 posstr += string.Format("\n{0} Nr = {1}", fn, Positions[fn]);
-                pll.Add(Positions[fn]);
+                sortedPositions.Add(Positions[fn]);
             }
-            //pll ist jetzt sortiert erstellt
-            string opatKomb = Path.GetDirectoryName(AllEle[0].OrigPath) + "\\Combination_report.txt";
-            string opat = Path.GetDirectoryName(AllEle[0].OrigPath) + "\\filer.tmp";
+            //sortedPositions ist jetzt sortiert erstellt
+            string reportPath = Path.GetDirectoryName(AllEle[0].OrigPath) + "\\Combination_report.txt";
+            string tmpPath = Path.GetDirectoryName(AllEle[0].OrigPath) + "\\filer.tmp";
 
-            var ende = Encoding.GetEncoding("Windows-1250");
-            using StreamWriter sw = new StreamWriter(opatKomb, false,ende);
+            var encoding = Encoding.GetEncoding("Windows-1250");
+            using StreamWriter sw = new StreamWriter(reportPath, false,encoding);
 
             int maxMassm = RegMgr.ReadInt("MaxMassm", 100);
             // Bar count and carpet count stay effectively unlimited unless the IsTesting registry
             // value is 1.
             int maxPiecs = 10000;
             int maxPc_Element = 100;
-            var lenstrfoo= Util.GetDouble(RegMgr.ReadStr("MaxLen", ""), 50);
-            double maxLen = lenstrfoo;
+            double maxLen = Util.GetDouble(RegMgr.ReadStr("MaxLen", ""), 50);
             sw.WriteLine("Maximal weigth/m: {0} kg/m", maxMassm);
             sw.WriteLine("Maximal weigth (for 15m width): {0} kg", maxMassm * 15);
             sw.WriteLine("Maximal length: {0} m", maxLen);
@@ -260,92 +259,92 @@ namespace LandaTro
                 sw.WriteLine("Maximal Element count: {0} pcs", maxPc_Element);
             }
 
-            sw.WriteLine("{0} files in selected directory:", pll.Count);
-            foreach (var iter in pll)
+            sw.WriteLine("{0} files in selected directory:", sortedPositions.Count);
+            foreach (var iter in sortedPositions)
             {
-                Carpet c22 = FindEle(iter);
-                string taab = string.Format(
+                Carpet carpet = FindEle(iter);
+                string line = string.Format(
                     "Nr:{0} File:{1} L:{2} mm B:{3} mm offs:{4} weight:{5:0} kg",
-                    c22.PosInt(), c22.OrigPath, c22.Length_i, c22.Width_i,
-                    c22.Ispxml ? c22.BandOffset_pxml : c22.BandOffset_tec, c22.Weight);
-                sw.WriteLine(taab);
+                    carpet.PosInt(), carpet.OrigPath, carpet.Length_i, carpet.Width_i,
+                    carpet.Ispxml ? carpet.BandOffset_pxml : carpet.BandOffset_tec, carpet.Weight);
+                sw.WriteLine(line);
             }
 
-            Carpet outher = null;
-            Carpet reinn = FindEle(pll[0]);
+            Carpet outer = null;
+            Carpet current = FindEle(sortedPositions[0]);
             string nameab = "";
-            List<CarpFile> iced = new List<CarpFile>();
+            List<CarpFile> combinedFiles = new List<CarpFile>();
             // Greedy chain: each next carpet is tried as the inner of the current combination. On
             // failure, the current one is written out and the failed carpet starts a new chain.
-            for (int i = 1; i < pll.Count; i++) //will try to integrate all next carpets into reinn
+            for (int i = 1; i < sortedPositions.Count; i++) //will try to integrate all next carpets into current
             {
-                Carpet c22 = FindEle(pll[i]);
-                string qwe = string.Format(
+                Carpet candidate = FindEle(sortedPositions[i]);
+                string reportLine = string.Format(
                     "Try to combine {0}(topmost/outher) with {1}(bottom/inner)...",
-                    reinn.CombiPosTxt(), c22.PosInt());
-                string error = CombineError(c22, reinn, maxLen, maxMassm, maxPiecs, maxPc_Element);
+                    current.CombiPosTxt(), candidate.PosInt());
+                string error = CombineError(candidate, current, maxLen, maxMassm, maxPiecs, maxPc_Element);
                 if (error != null)
                 {
-                    qwe += string.Format(" Fail >> {0}", error);
-                    // Setting outher makes the block below write the finished combination and give
+                    reportLine += string.Format(" Fail >> {0}", error);
+                    // Setting outer makes the block below write the finished combination and give
                     // its path to the files that went into it.
-                    outher = reinn;
-                    reinn = c22;
+                    outer = current;
+                    current = candidate;
                 }
                 else
                 {
-                    qwe += " is possible ";
+                    reportLine += " is possible ";
                     atLastOne = true;
-                    Carpet combi = CombineCarpets(c22, reinn, opat);
-                    nameab = nameab + "_" + c22.PosTxt();
+                    Carpet combi = CombineCarpets(candidate, current, tmpPath);
+                    nameab = nameab + "_" + candidate.PosTxt();
                     // The return value is discarded here.
-                    reinn.GetRedFilewPath(nameab, false);
-                    int lixt = reinn.indexToList;
+                    current.GetRedFilewPath(nameab, false);
+                    int lixt = current.indexToList;
                     if (lixt != -1)
                     {
                         CarpFile interfile1 = AllFiles[lixt];
-                        iced.Add(interfile1);
+                        combinedFiles.Add(interfile1);
                         // A carpet with no children yet is marked RED; every other source carpet
                         // is marked as absorbed.
-                        if (reinn.SubCarps.Count == 0)
+                        if (current.SubCarps.Count == 0)
                             interfile1.SetSuffix(" (RED)");
                         else interfile1.SetSuffix(" (-)");
                     }
-                    lixt = c22.indexToList;
+                    lixt = candidate.indexToList;
                     if (lixt != -1)
                     {
                         CarpFile interfile2 = AllFiles[lixt];
-                        iced.Add(interfile2);
+                        combinedFiles.Add(interfile2);
                         interfile2.SetSuffix(" (-)");
                     }
-                    reinn = combi;
+                    current = combi;
                 }
 
-                sw.WriteLine(qwe);
-                if (outher != null)
+                sw.WriteLine(reportLine);
+                if (outer != null)
                 {
-                    string e = outher.WriteAsRed(nameab); //Erstellung File
-                    sw.WriteLine("Write {0} to file {1} Integrated elements: {2}", outher.CombiPosTxt(), e, iced.Count);
-                    foreach (var iter in iced) //Für alle Files in Liste der Reportdatei. Pfad bekanntgeben
+                    string e = outer.WriteAsRed(nameab); //Erstellung File
+                    sw.WriteLine("Write {0} to file {1} Integrated elements: {2}", outer.CombiPosTxt(), e, combinedFiles.Count);
+                    foreach (var iter in combinedFiles) //Für alle Files in Liste der Reportdatei. Pfad bekanntgeben
                     {
-                        iter.SetRedPath(outher.GetRedFilewPath(nameab, false));
+                        iter.SetRedPath(outer.GetRedFilewPath(nameab, false));
                     }
-                    iced.Clear();
-                    outher = null;
+                    combinedFiles.Clear();
+                    outer = null;
                     nameab = "";
                 }
             }
             // The last chain is always written, even if nothing was combined into it.
-            string name = reinn.WriteAsRed(nameab);
-            sw.WriteLine("Write {0} to file {1} subcps {2}", reinn.CombiPosTxt(), name, iced.Count);
-            foreach (var iter in iced)
+            string name = current.WriteAsRed(nameab);
+            sw.WriteLine("Write {0} to file {1} subcps {2}", current.CombiPosTxt(), name, combinedFiles.Count);
+            foreach (var iter in combinedFiles)
             {
-                iter.SetRedPath(reinn.GetRedFilewPath(nameab, false));
+                iter.SetRedPath(current.GetRedFilewPath(nameab, false));
             }
             sw.Close();
             // Carpets were built with filer.tmp as their path; the file is removed once all output
             // is written.
-            File.Delete(opat);
+            File.Delete(tmpPath);
             if (!atLastOne)
             {
                 MsgBox.ShowF(XL.T("Es konnte kein Teppich kombiniert werden!"));
@@ -379,9 +378,9 @@ namespace LandaTro
                         }
                         catch (Exception e)
                         {
-                            string mm = string.Format(XL.T("Ordner lässt sich nicht löschen!"));
-                            mm += e.Message;
-                            MessageBox.Show(mm);
+                            string message = XL.T("Ordner lässt sich nicht löschen!");
+                            message += e.Message;
+                            MessageBox.Show(message);
                         }
                     }
                 }
@@ -394,19 +393,19 @@ namespace LandaTro
         }
 
         // Baut innere Matte in äussere Matten Bar liste
-        static Carpet CombineCarpets(Carpet inner, Carpet outher,
+        static Carpet CombineCarpets(Carpet inner, Carpet outer,
             string filerpath)
         {
-            Carpet comb = new Carpet(inner, outher, filerpath);
+            Carpet comb = new Carpet(inner, outer, filerpath);
             // Gap of 300 between the last inner bar and the first outer bar; CombineError adds the
             // same 300 when it checks the combined length.
             int blenouter = inner.Bars.Last().Offset + 300;
             // Outer bars are moved across by this difference so that they line up with the inner
             // carpet's X base.
-            int dif = outher.GetXBaseValue() - inner.GetXBaseValue();
+            int dif = outer.GetXBaseValue() - inner.GetXBaseValue();
 
             //Matte soll - wenn möglich - in Überdeckungshälfte bleiben.
-            Stab3d sb = outher.AppendingRange();
+            Stab3d sb = outer.AppendingRange();
             int offleft = inner.GetXBaseValue() - sb.QuerMas;
             int shift_inner = 0;
             if (offleft < 0)
@@ -425,7 +424,7 @@ namespace LandaTro
                 }
             }
             int offright = sb.Len - inner.Width_i - offleft;//Distance beetween right end of inner and right side
-            //shift inner to right, drop bars from right but keep 900 from outher
+            //shift inner to right, drop bars from right but keep 900 from outer
             while (offright - 1550 > offleft)
             {
                 shift_inner += 1550;
@@ -444,7 +443,7 @@ namespace LandaTro
             foreach (var e in comb.Bars) e.QuerMas += shift_inner;
             foreach (var e in comb.Bars)
                 if (e.QuerMas < 0) MsgBox.ShowF("Error negative quermass!");
-            foreach (var e in outher.Bars)
+            foreach (var e in outer.Bars)
             {
                 Stab3d b = new Stab3d(e);
                 b.Offset += blenouter;
@@ -464,15 +463,15 @@ namespace LandaTro
             // up by the inner bar count.
             int cntoff = inner.Bars.Count;
 
-            if (outher.SubCarps.Count == 0) //if outher carp has no childs, then add IT as childe of new carpet
+            if (outer.SubCarps.Count == 0) //if outer carp has no childs, then add IT as childe of new carpet
             {
-                SubCarpet sc = new SubCarpet(comb, outher);
+                SubCarpet sc = new SubCarpet(comb, outer);
                 sc.SetFirstIndex(cntoff);
                 comb.SubCarps.Add(sc);
             }
             else
             {
-                foreach (var e in outher.SubCarps) //for all Childs of outher - add POINTER to new carpet
+                foreach (var e in outer.SubCarps) //for all Childs of outer - add POINTER to new carpet
                 {
                     SubCarpet sc = new SubCarpet(comb, e);
                     sc.AddFirstIndex(cntoff);
@@ -485,8 +484,7 @@ namespace LandaTro
             comb.SetLastIndexes();
             comb.Recalc_Wi_Le();
             comb.RecalcBands(false);
-            int wi = (int)(comb.BarMass + comb.BandMass_pxml + comb.SpiralMass_pxml + 0.5);
-            comb.Weight = wi;
+            comb.Weight = (int)(comb.BarMass + comb.BandMass_pxml + comb.SpiralMass_pxml + 0.5);
             return comb;
         }
     }

@@ -48,9 +48,9 @@ namespace LandaTro
                 return MsgBox.ShowFErr("Bar Offset difference");
             if (difftypes)
             {
-                int othq = cp.GetOtherQuerMas(other);
-                if (QuerMas != othq)
-                    return MsgBox.ShowFErr("Bar QuerMas difference tec <> pxml {0} vs {1}", QuerMas, othq);
+                int otherQuerMas = cp.GetOtherQuerMas(other);
+                if (QuerMas != otherQuerMas)
+                    return MsgBox.ShowFErr("Bar QuerMas difference tec <> pxml {0} vs {1}", QuerMas, otherQuerMas);
             }
             else
             {
@@ -97,11 +97,11 @@ namespace LandaTro
         {
             // Empty Y or X read as 0, but Diameter and the first Segment's L must be numeric.
             Ds = int.Parse(nod.InnerTxt("Diameter"));
-            string tmp = nod.InnerTxt("Y");
-            Offset = (tmp == "") ? 0 : int.Parse(tmp);
-            string tmp2 = nod.InnerTxt("X");
-            QuerMas = (tmp2 == "") ? 0 : int.Parse(tmp2);
-            Len = int.Parse((nod.FindNodeB("Segment", 0, true)).InnerTxt("L"));
+            string y = nod.InnerTxt("Y");
+            Offset = (y == "") ? 0 : int.Parse(y);
+            string x = nod.InnerTxt("X");
+            QuerMas = (x == "") ? 0 : int.Parse(x);
+            Len = int.Parse(nod.FindNodeB("Segment", 0, true).InnerTxt("L"));
             Pos = nod.InnerTxt("Pos");
             return true;
         }

@@ -68,10 +68,10 @@ namespace LandaTro
                 if (i == owner.Bars.Count)
                     return ret;
                 Stab3d cur = owner.Bars.ElementAt<Stab3d>(i);
-                PointF p1 = new PointF(owner.ConvX((float)cur.QuerMas + dx) * xscale,
-                                    (float)cur.Offset * yscale);
-                PointF p2 = new PointF(owner.ConvX((float)cur.QuerMas + (float)cur.Len + dx) * xscale,
-                                    (float)cur.Offset * yscale);
+                PointF p1 = new PointF(owner.ConvX(cur.QuerMas + dx) * xscale,
+                                    cur.Offset * yscale);
+                PointF p2 = new PointF(owner.ConvX(cur.QuerMas + cur.Len + dx) * xscale,
+                                    cur.Offset * yscale);
                 ret.AddPt(p1);
                 ret.AddPt(p2);
             }
@@ -82,8 +82,8 @@ namespace LandaTro
         {
             string dstpath = Path.GetDirectoryName(owner.OrigPath) + "\\filer.tmp";
             // Starts as a copy of the owner and then replaces its bars with the selected range.
-            Carpet sbc = new Carpet(owner, owner, dstpath);
-            sbc.Bars.Clear();
+            Carpet part = new Carpet(owner, owner, dstpath);
+            part.Bars.Clear();
             // Bars are shifted so the first selected bar sits at offset 0. ElementAt throws when
             // firstBar is not a valid index.
             int baseoffs = owner.Bars.ElementAt(firstBar).Offset;
@@ -94,19 +94,19 @@ namespace LandaTro
                     break;
                 } else
                 {
-                    Stab3d tmps = new Stab3d(owner.Bars.ElementAt<Stab3d>(i));
-                    tmps.Offset -= baseoffs;
-                    sbc.Bars.Add(tmps);
+                    Stab3d bar = new Stab3d(owner.Bars.ElementAt<Stab3d>(i));
+                    bar.Offset -= baseoffs;
+                    part.Bars.Add(bar);
                 }
             }
 
             // Dimensions and bands must be recalculated before the weight, since the weight uses
             // the band and spiral masses.
-            sbc.Recalc_Wi_Le();
-            sbc.RecalcBands(false);
-            sbc.Weight = (int)(sbc.BarMass + sbc.BandMass_pxml + sbc.SpiralMass_pxml);
+            part.Recalc_Wi_Le();
+            part.RecalcBands(false);
+            part.Weight = (int)(part.BarMass + part.BandMass_pxml + part.SpiralMass_pxml);
 
-            return sbc;
+            return part;
         }
         /// <summary>
         /// Determine the dimensions of self
@@ -117,10 +117,10 @@ namespace LandaTro
         public void GetDims(out int wi, out int le, out int kg)
         {
             // With no bars in range the min/max sentinels stay, and width and length are 0.
-            int miny = int.MaxValue;
-            int maxy = int.MinValue;
-            int minx = int.MaxValue;
-            int maxx = int.MinValue;
+            int minAcross = int.MaxValue;
+            int maxAcross = int.MinValue;
+            int minAlong = int.MaxValue;
+            int maxAlong = int.MinValue;
             kg = 0;
 
             for (int i = firstBar; i < lastBar; i++)
@@ -132,20 +132,20 @@ namespace LandaTro
                 Stab3d cur = owner.Bars.ElementAt(i);
                 // Across the bar, QuerMas plus the base value gives the width range; Offset along
                 // the carpet gives the length.
-                int thisqu = owner.GetXBaseValue() + cur.QuerMas;
-                int thisend = thisqu + cur.Len;
-                if (thisqu < miny)
-                    miny = thisqu;
-                if (thisend > maxy)
-                    maxy = thisend;
-                if (cur.Offset < minx)
-                    minx = cur.Offset;
-                if (cur.Offset > maxx)
-                    maxx = cur.Offset;
+                int start = owner.GetXBaseValue() + cur.QuerMas;
+                int end = start + cur.Len;
+                if (start < minAcross)
+                    minAcross = start;
+                if (end > maxAcross)
+                    maxAcross = end;
+                if (cur.Offset < minAlong)
+                    minAlong = cur.Offset;
+                if (cur.Offset > maxAlong)
+                    maxAlong = cur.Offset;
             }
 
-            wi = maxy < miny ? 0 : maxy - miny;
-            le = maxx < minx ? 0 : maxx - minx;
+            wi = maxAcross < minAcross ? 0 : maxAcross - minAcross;
+            le = maxAlong < minAlong ? 0 : maxAlong - minAlong;
         }
 
         public void SetFirstIndex(int i)

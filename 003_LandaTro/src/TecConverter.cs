@@ -58,7 +58,6 @@ namespace LandaTro
             // Layout: a 16-bit file count, then per file a 16-bit length followed by that many
             // UTF-16 characters.
             int nrFiles = mmVA.ReadChar(pos);
-            int nrOk = nrFiles;
             // Each ReadChar consumes two bytes, so the offset always advances by 2.
             pos += 2;
             try
@@ -67,7 +66,6 @@ namespace LandaTro
                 {
                     int pathlength = mmVA.ReadChar(pos);
                     pos += 2;
-                    int realpathlength = pathlength;
 
                     string tecpath = "";
                     for (int i_chars = 0; i_chars < pathlength; i_chars++)

@@ -10,9 +10,9 @@ namespace LandaTro
     /// <summary>
     /// Holds no state or members; the constructor does nothing.
     /// </summary>
-    class CarpetHelperr
+    class CarpetHelper
     {
-        public CarpetHelperr()
+        public CarpetHelper()
         {
 
         }
