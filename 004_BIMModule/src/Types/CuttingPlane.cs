@@ -101,8 +101,7 @@ public class CuttingPlane
 
 	public void ResetColor()
 	{
-		Material material = new DiffuseMaterial(new SolidColorBrush(Color));
-		Face.Geometry.Material = material;
+		Face.Geometry.Material = new DiffuseMaterial(new SolidColorBrush(Color));
 	}
 
 	public void Highlight()
@@ -110,43 +109,39 @@ public class CuttingPlane
 		// Highlighting keeps the RGB values and raises alpha to 160, for example (50, 0, 50, 255)
 		// becomes (160, 0, 50, 255). ResetColor alone does not undo this, because Color now holds
 		// the highlighted value.
-		Color color = Color.FromArgb(160, _color.R, _color.G, _color.B);
-		Color = color;
+		Color = Color.FromArgb(160, _color.R, _color.G, _color.B);
 	}
 
 	private static Transform3D TranslateToMatchRayHitPoint(Point3 rayCastPointHit, Vector3 cuttingPlaneNormal, Point3 cuttingPlanePoint)
 	{
-		Vector3 vector = cuttingPlaneNormal.Normalized();
-		// num is the plane constant −n·p. num2 is the signed distance of the hit point from the
-		// plane. The returned translation moves the plane by that distance along n.
-		double num = 0.0 - (vector.X * cuttingPlanePoint.X + vector.Y * cuttingPlanePoint.Y + vector.Z * cuttingPlanePoint.Z);
-		double num2 = Vector3.Dot(vector, new Vector3(rayCastPointHit.X, rayCastPointHit.Y, rayCastPointHit.Z)) + num;
-		Vector3D val = GeometryProxy.Vector3ToVector3D(vector) * num2;
-		TranslateTransform3D val2 = new TranslateTransform3D
+		Vector3 normal = cuttingPlaneNormal.Normalized();
+		// planeConstant is −n·p, distance the signed distance of the hit point from the plane. The
+		// returned translation moves the plane by that distance along n.
+		double planeConstant = -(normal.X * cuttingPlanePoint.X + normal.Y * cuttingPlanePoint.Y + normal.Z * cuttingPlanePoint.Z);
+		double distance = Vector3.Dot(normal, new Vector3(rayCastPointHit.X, rayCastPointHit.Y, rayCastPointHit.Z)) + planeConstant;
+		Vector3D offset = GeometryProxy.Vector3ToVector3D(normal) * distance;
+		return new TranslateTransform3D
 		{
-			OffsetX = val.X,
-			OffsetY = val.Y,
-			OffsetZ = val.Z
+			OffsetX = offset.X,
+			OffsetY = offset.Y,
+			OffsetZ = offset.Z
 		};
-		return val2;
 	}
 
 	private static Transform3D RotateToMatchVector(Vector3 v1, Vector3 v2)
 	{
-		Vector3 vector = v1.Normalized();
-		Vector3 vector2 = v2.Normalized();
-		Vector3 vector3 = Vector3.Cross(vector2, vector);
+		Vector3 from = v1.Normalized();
+		Vector3 to = v2.Normalized();
+		Vector3 axis = Vector3.Cross(to, from);
 		// For parallel or opposite vectors the cross product is zero, so the identity is returned.
 		// Opposite vectors therefore are not rotated.
-		if (vector3.GetLength() == 0.0)
+		if (axis.GetLength() == 0.0)
 		{
 			return Transform3D.Identity;
 		}
 		// Acos gives radians; AxisAngleRotation3D takes degrees.
-		double num = Math.Acos(Vector3.Dot(vector2, vector));
-		double num2 = num * (180.0 / Math.PI);
-		AxisAngleRotation3D val = new AxisAngleRotation3D(GeometryProxy.Vector3ToVector3D(vector3), num2);
-		RotateTransform3D val2 = new RotateTransform3D(val);
-		return val2;
+		double radians = Math.Acos(Vector3.Dot(to, from));
+		double degrees = radians * (180.0 / Math.PI);
+		return new RotateTransform3D(new AxisAngleRotation3D(GeometryProxy.Vector3ToVector3D(axis), degrees));
 	}
 }

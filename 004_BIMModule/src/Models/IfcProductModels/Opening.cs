@@ -96,13 +96,13 @@ namespace BIMModule.Models.IfcProductModels
             if (mOpeningsIncluded.Children.Count == 1) {
                 node = base.Get2dRepresentationAt(cutPlane); 
             } else if (mOpeningsIncluded.Children.Count == 2) {
-                List<Segment> openSemgents1 = getModelCrossSection(cutPlane, mOpeningsIncluded.Children[0] as GeometryModel3D ?? new GeometryModel3D());
-                List<Segment> openSemgents2 = getModelCrossSection(cutPlane, mOpeningsIncluded.Children[1] as GeometryModel3D ?? new GeometryModel3D());
-                openSemgents1 = Utils.SimplifySegments(openSemgents1 ?? new List<Segment>());
-                openSemgents1 = Utils.SortSegments(openSemgents1 ?? new List<Segment>());
-                openSemgents2 = Utils.SimplifySegments(openSemgents2 ?? new List<Segment>());
-                openSemgents2 = Utils.SortSegments(openSemgents2 ?? new List<Segment>());
-                node.NodeSegments = Utils.Union(openSemgents1, openSemgents2);
+                List<Segment> openingSegments1 = getModelCrossSection(cutPlane, mOpeningsIncluded.Children[0] as GeometryModel3D ?? new GeometryModel3D());
+                List<Segment> openingSegments2 = getModelCrossSection(cutPlane, mOpeningsIncluded.Children[1] as GeometryModel3D ?? new GeometryModel3D());
+                openingSegments1 = Utils.SimplifySegments(openingSegments1 ?? new List<Segment>());
+                openingSegments1 = Utils.SortSegments(openingSegments1 ?? new List<Segment>());
+                openingSegments2 = Utils.SimplifySegments(openingSegments2 ?? new List<Segment>());
+                openingSegments2 = Utils.SortSegments(openingSegments2 ?? new List<Segment>());
+                node.NodeSegments = Utils.Union(openingSegments1, openingSegments2);
             }
 
 

@@ -15,8 +15,8 @@ using Xbim.Ifc4.MeasureResource;
 using Xbim.ModelGeometry.Scene;
 using static BIMModule.Models.IfcProductModels.ReBar;
 using Matrix4 = netDxf.Matrix4;
-using Point3Xbim = Geometry.Point3;
-using Vector3Xbim = Geometry.Vector3;
+using Point3 = Geometry.Point3;
+using Vector3 = Geometry.Vector3;
 
 namespace BIMModule.Models.IfcProductModels
 {
@@ -27,7 +27,7 @@ namespace BIMModule.Models.IfcProductModels
     public class ReBar : DrawableIfcNode
     {
         public List<Segment> Segments;
-        public List<Vector3Xbim> OffsetVectors;
+        public List<Vector3> OffsetVectors;
         List<Matrix4> transformations;
         public List<int> MappingIds;
 
@@ -85,12 +85,12 @@ namespace BIMModule.Models.IfcProductModels
                 sweptDiskSolid = (IIfcSweptDiskSolid)((IIfcMappedItem)shapeRepresentation.Items[0]).MappingSource.MappedRepresentation.Items[0];
                 OffsetVectors = new();
 
-                Vector3Xbim oldItemVec = new(0, 0, 0), offsetVector = new(0, 0, 0);
+                Vector3 oldItemVec = new(0, 0, 0), offsetVector = new(0, 0, 0);
                 // Every item is cast to IIfcMappedItem, so a mix of mapped and unmapped items
                 // throws.
                 for (int i = 0; i < shapeRepresentation.Items.Count; i++)
                 {
-                    Vector3Xbim currentItemVec = new Vector3Xbim(((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.X, ((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.Y, ((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.Z);
+                    Vector3 currentItemVec = new Vector3(((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.X, ((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.Y, ((IIfcMappedItem)shapeRepresentation.Items[i]).MappingTarget.LocalOrigin.Z);
                     if (i == 0)
                     {
                         oldItemVec = currentItemVec;
@@ -98,7 +98,7 @@ namespace BIMModule.Models.IfcProductModels
                     }
                     // Example: origins at (0,0,0), (0,100,0), (0,250,0) give offsets (0,100,0) and
                     // (0,250,0).
-                    Vector3Xbim vForTranslating = currentItemVec - oldItemVec;
+                    Vector3 vForTranslating = currentItemVec - oldItemVec;
                     offsetVector += vForTranslating;
                     // Copied because offsetVector keeps accumulating and would otherwise alias
                     // every stored entry.
@@ -154,7 +154,7 @@ namespace BIMModule.Models.IfcProductModels
                 // gap.
                 if (line1.IsParallelTo(line2))
                 {
-                    Point3Xbim p1 = new Point3Xbim((Segments[i].P2.X + Segments[i + 1].P1.X) * 0.5, (Segments[i].P2.Y + Segments[i + 1].P1.Y) * 0.5, (Segments[i].P2.Z + Segments[i + 1].P1.Z) * 0.5);
+                    Point3 p1 = new Point3((Segments[i].P2.X + Segments[i + 1].P1.X) * 0.5, (Segments[i].P2.Y + Segments[i + 1].P1.Y) * 0.5, (Segments[i].P2.Z + Segments[i + 1].P1.Z) * 0.5);
 
                     Segments[i].P2 = p1;
                     Segments[i + 1].P1 = p1;
@@ -163,7 +163,7 @@ namespace BIMModule.Models.IfcProductModels
                 }
                 else
                 {
-                    Point3Xbim p;
+                    Point3 p;
                     if (line1.IntersectWithLine(line2, out p))
                     {
                         // line1 and line2 intersected -> apply intersection point (p)
@@ -175,7 +175,7 @@ namespace BIMModule.Models.IfcProductModels
                     else
                     {
                         // skew or non-intersecting lines: try to find a joint point at minimum distance
-                        if (TrySkewLinesJoint(line1, line2, out Point3Xbim skewJoint))
+                        if (TrySkewLinesJoint(line1, line2, out Point3 skewJoint))
                         {
                             Segments[i].P2 = skewJoint;
                             Segments[i + 1].P1 = skewJoint;
@@ -191,16 +191,16 @@ namespace BIMModule.Models.IfcProductModels
         /// Finds the closest points of two infinite lines and returns their midpoint; it never
         /// moves the segments itself.
         /// </summary>
-        private static bool TrySkewLinesJoint(Geometry.Line line1, Geometry.Line line2, out Point3Xbim joint)
+        private static bool TrySkewLinesJoint(Geometry.Line line1, Geometry.Line line2, out Point3 joint)
         {
-            joint = Point3Xbim.Origin;
+            joint = Point3.Origin;
 
             var d1 = line1.LineVec;
             var d2 = line2.LineVec;
             var p1 = line1.LinePoint;
             var p2 = line2.LinePoint;
 
-            Vector3Xbim r = new Vector3Xbim(p2, p1);
+            Vector3 r = new Vector3(p2, p1);
             double a = d1 * d1;
             double b = d1 * d2;
             double c = d2 * d2;
@@ -213,7 +213,7 @@ namespace BIMModule.Models.IfcProductModels
             if (a * c <= 0 || Math.Abs(denom) < a * c * 1e-9)
             {
                 // parallel or degenerate: fallback to midpoint between anchors
-                joint = new Point3Xbim((line1.LinePoint.X + line2.LinePoint.X) * 0.5,
+                joint = new Point3((line1.LinePoint.X + line2.LinePoint.X) * 0.5,
                                        (line1.LinePoint.Y + line2.LinePoint.Y) * 0.5,
                                        (line1.LinePoint.Z + line2.LinePoint.Z) * 0.5);
                 joint.Round();
@@ -228,10 +228,10 @@ namespace BIMModule.Models.IfcProductModels
                 return false;
 
             // closest points on each line
-            Point3Xbim q1 = p1 + new Point3Xbim(d1 * t1);
-            Point3Xbim q2 = p2 + new Point3Xbim(d2 * t2);
+            Point3 q1 = p1 + new Point3(d1 * t1);
+            Point3 q2 = p2 + new Point3(d2 * t2);
 
-            joint = new Point3Xbim((q1.X + q2.X) * 0.5, (q1.Y + q2.Y) * 0.5, (q1.Z + q2.Z) * 0.5);
+            joint = new Point3((q1.X + q2.X) * 0.5, (q1.Y + q2.Y) * 0.5, (q1.Z + q2.Z) * 0.5);
             joint.Round();
             return true;
         }
@@ -240,8 +240,8 @@ namespace BIMModule.Models.IfcProductModels
         {
             if (polyline.Points.Count != 2) // assumption of something that "has to be" a simple line
                 return null;
-            Point3Xbim p1 = new Point3Xbim(polyline.Points[0].X, polyline.Points[0].Y, polyline.Points[0].Z);
-            Point3Xbim p2 = new Point3Xbim(polyline.Points[1].X, polyline.Points[1].Y, polyline.Points[1].Z);
+            Point3 p1 = new Point3(polyline.Points[0].X, polyline.Points[0].Y, polyline.Points[0].Z);
+            Point3 p2 = new Point3(polyline.Points[1].X, polyline.Points[1].Y, polyline.Points[1].Z);
             return new Segment(p1, p2);
         }
 
@@ -249,17 +249,17 @@ namespace BIMModule.Models.IfcProductModels
         {
             // Point trims are preferred; scalar parameters are resolved along the normalised line
             // direction.
-            if (TryGetTrimmedLineSegment(trimmedCurve, out Point3Xbim start, out Point3Xbim end))
+            if (TryGetTrimmedLineSegment(trimmedCurve, out Point3 start, out Point3 end))
                 return new Segment(start, end);
 
             // Legacy fallback for files that encode trims as scalar lengths.
             return getSegmentFromTrimParametersLegacy(trimmedCurve);
         }
 
-        private static bool TryGetTrimmedLineSegment(IIfcTrimmedCurve trimmedCurve, out Point3Xbim start, out Point3Xbim end)
+        private static bool TryGetTrimmedLineSegment(IIfcTrimmedCurve trimmedCurve, out Point3 start, out Point3 end)
         {
-            start = Point3Xbim.Origin;
-            end = Point3Xbim.Origin;
+            start = Point3.Origin;
+            end = Point3.Origin;
 
             if (trimmedCurve.BasisCurve is not IIfcLine basisLine)
                 return false;
@@ -273,8 +273,8 @@ namespace BIMModule.Models.IfcProductModels
             var trimA = trimmedCurve.Trim1[0];
             var trimB = trimmedCurve.Trim2[0];
 
-            bool hasStartPoint = TryPointFromTrimSelect(trimA, out Point3Xbim trimPointA);
-            bool hasEndPoint = TryPointFromTrimSelect(trimB, out Point3Xbim trimPointB);
+            bool hasStartPoint = TryPointFromTrimSelect(trimA, out Point3 trimPointA);
+            bool hasEndPoint = TryPointFromTrimSelect(trimB, out Point3 trimPointB);
 
             // Parameter trims are only used if at least one trim is not a point.
             if (hasStartPoint && hasEndPoint)
@@ -291,18 +291,18 @@ namespace BIMModule.Models.IfcProductModels
             return true;
         }
 
-        private static bool TryPointFromTrimSelect(IIfcTrimmingSelect trim, out Point3Xbim point)
+        private static bool TryPointFromTrimSelect(IIfcTrimmingSelect trim, out Point3 point)
         {
-            point = Point3Xbim.Origin;
+            point = Point3.Origin;
             if (trim is IIfcCartesianPoint cp)
             {
-                point = new Point3Xbim(cp.X, cp.Y, cp.Z);
+                point = new Point3(cp.X, cp.Y, cp.Z);
                 return true;
             }
             return false;
         }
 
-        private static bool TryPointFromTrimSelect(IIfcTrimmingSelect trim, IIfcLine line, out Point3Xbim point)
+        private static bool TryPointFromTrimSelect(IIfcTrimmingSelect trim, IIfcLine line, out Point3 point)
         {
             if (TryPointFromTrimSelect(trim, out point))
                 return true;
@@ -314,10 +314,10 @@ namespace BIMModule.Models.IfcProductModels
             return false;
         }
 
-        private static bool TryLinePointAtParameter(IIfcLine line, double parameter, out Point3Xbim point)
+        private static bool TryLinePointAtParameter(IIfcLine line, double parameter, out Point3 point)
         {
             // IFC trim values on IfcLine are simple curve parameters.
-            var direction = new Vector3Xbim(
+            var direction = new Vector3(
                 line.Dir.Orientation.X,
                 line.Dir.Orientation.Y,
                 line.Dir.Orientation.Z);
@@ -326,8 +326,8 @@ namespace BIMModule.Models.IfcProductModels
             if (dirLen > 1e-12)
                 direction /= dirLen;
 
-            var p0 = new Point3Xbim(line.Pnt.X, line.Pnt.Y, line.Pnt.Z);
-            point = new Point3Xbim(
+            var p0 = new Point3(line.Pnt.X, line.Pnt.Y, line.Pnt.Z);
+            point = new Point3(
                 p0.X + parameter * direction.X,
                 p0.Y + parameter * direction.Y,
                 p0.Z + parameter * direction.Z);
@@ -342,11 +342,11 @@ namespace BIMModule.Models.IfcProductModels
         private static Segment getSegmentFromTrimParametersLegacy(IIfcTrimmedCurve trimmedCurve)
         {
             var line = (IIfcLine)trimmedCurve.BasisCurve;
-            var p1 = new Point3Xbim(line.Pnt.X, line.Pnt.Y, line.Pnt.Z);
-            var dir = new Vector3Xbim(line.Dir.Orientation.X, line.Dir.Orientation.Y, line.Dir.Orientation.Z);
+            var p1 = new Point3(line.Pnt.X, line.Pnt.Y, line.Pnt.Z);
+            var dir = new Vector3(line.Dir.Orientation.X, line.Dir.Orientation.Y, line.Dir.Orientation.Z);
             // trim values are scalar lengths from curve origin in this legacy fallback path
             double trim_len = (double)((IIfcValue)trimmedCurve.Trim2[0]).Value - (double)((IIfcValue)trimmedCurve.Trim1[0]).Value;
-            var p2 = new Point3Xbim(p1.X + trim_len * dir.X, p1.Y + trim_len * dir.Y, p1.Z + trim_len * dir.Z);
+            var p2 = new Point3(p1.X + trim_len * dir.X, p1.Y + trim_len * dir.Y, p1.Z + trim_len * dir.Z);
             return new Segment(p1, p2);
         }
 
@@ -365,7 +365,7 @@ namespace BIMModule.Models.IfcProductModels
             return polyLine;
         }
 
-        private static void AppendDxfVertexIfDistinct(netDxf.Entities.Polyline3D polyline, Point3Xbim point)
+        private static void AppendDxfVertexIfDistinct(netDxf.Entities.Polyline3D polyline, Point3 point)
         {
             if (polyline.Vertexes.Count > 0)
             {
@@ -496,7 +496,7 @@ namespace BIMModule.Models.IfcProductModels
             CalculateBounds();
         }
 
-        public override void TranslateScene(Vector3Xbim offset, Dictionary<GeometryModel3D, GeometryModel3D> translatedModels = null)
+        public override void TranslateScene(Vector3 offset, Dictionary<GeometryModel3D, GeometryModel3D> translatedModels = null)
         {
             base.TranslateScene(offset, translatedModels);
             // Segments are kept in scene coordinates alongside the meshes so the DXF export stays

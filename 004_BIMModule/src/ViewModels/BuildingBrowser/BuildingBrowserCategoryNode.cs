@@ -20,10 +20,10 @@ public sealed class BuildingBrowserCategoryNode : BuildingBrowserNode
 		_items = items;
 		// A category with zero items shows no glyph and gets no placeholder, so it cannot be
 		// expanded.
-		base.ExpandGlyphVisibility = ((items.Count > 0) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+		ExpandGlyphVisibility = ((items.Count > 0) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
 		if (_items.Count > 0)
 		{
-			base.Children.Add(new BuildingBrowserExpandPlaceholderNode(building, this));
+			Children.Add(new BuildingBrowserExpandPlaceholderNode(building, this));
 		}
 	}
 
@@ -36,36 +36,33 @@ public sealed class BuildingBrowserCategoryNode : BuildingBrowserNode
 		// The flag is set before building, which guards against re-entrant expansion during the
 		// batch.
 		_entitiesMaterialized = true;
-		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(base.Children);
-		BuildingTreeViewModel? treeVm = base.TreeVm;
-		treeVm?.BeginBrowserFlatBatchUpdate();
+		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(Children);
+		TreeVm?.BeginBrowserFlatBatchUpdate();
 		try
 		{
 			foreach (DrawableIfcNode item in _items)
 			{
-				BuildingBrowserEntityNode buildingBrowserEntityNode = new BuildingBrowserEntityNode(base.Building, this, item);
-				buildingBrowserEntityNode.TreeVm = base.TreeVm;
-				base.Children.Add(buildingBrowserEntityNode);
+				BuildingBrowserEntityNode entityNode = new BuildingBrowserEntityNode(Building, this, item);
+				entityNode.TreeVm = TreeVm;
+				Children.Add(entityNode);
 				// Each entity is registered so the tree model can find its node, for example for
 				// selection.
-				RegisterInLookup(buildingBrowserEntityNode);
+				RegisterInLookup(entityNode);
 			}
 		}
 		finally
 		{
-			BuildingTreeViewModel? treeVm2 = base.TreeVm;
-			treeVm2?.EndBrowserFlatBatchUpdate();
+			TreeVm?.EndBrowserFlatBatchUpdate();
 		}
 	}
 
 	protected override void OnCollapsed()
 	{
-		BuildingTreeViewModel? treeVm = base.TreeVm;
-		treeVm?.ClearSubtreeForCollapse(this);
+		TreeVm?.ClearSubtreeForCollapse(this);
 		_entitiesMaterialized = false;
 		if (_items.Count > 0)
 		{
-			base.Children.Add(new BuildingBrowserExpandPlaceholderNode(base.Building, this));
+			Children.Add(new BuildingBrowserExpandPlaceholderNode(Building, this));
 		}
 	}
 

@@ -16,14 +16,14 @@ public sealed class BuildingBrowserEntityNode : BuildingBrowserNode
 	public BuildingBrowserEntityNode(Building building, BuildingBrowserNode parent, DrawableIfcNode drawable)
 		: base(building, parent, drawable.Name, drawable.GetTypeStr(), drawable)
 	{
-		base.IsChecked = drawable.Visible;
+		IsChecked = drawable.Visible;
 		// Openings may be null, so it is checked before Any(). The glyph shows only when at least
 		// one nested child exists.
-		bool flag = (drawable is CompositeSlab { Children: var children } && children.Any()) || (drawable.Openings != null && drawable.Openings.Any());
-		base.ExpandGlyphVisibility = (flag ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-		if (flag)
+		bool hasNestedChildren = (drawable is CompositeSlab { Children: var children } && children.Any()) || (drawable.Openings != null && drawable.Openings.Any());
+		ExpandGlyphVisibility = (hasNestedChildren ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+		if (hasNestedChildren)
 		{
-			base.Children.Add(new BuildingBrowserExpandPlaceholderNode(base.Building, this));
+			Children.Add(new BuildingBrowserExpandPlaceholderNode(Building, this));
 		}
 	}
 
@@ -35,69 +35,66 @@ public sealed class BuildingBrowserEntityNode : BuildingBrowserNode
 		}
 		// A node without a drawable domain object has nothing to expand. It returns before setting
 		// the flag, so a later call tries again.
-		DrawableIfcNode drawableIfcNode = base.DerivedFrom as DrawableIfcNode;
+		DrawableIfcNode drawableIfcNode = DerivedFrom as DrawableIfcNode;
 		if (drawableIfcNode == null)
 		{
 			return;
 		}
 		// The placeholder is removed before the real children are added, otherwise it would stay
 		// as an extra row.
-		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(base.Children);
-		BuildingTreeViewModel? treeVm = base.TreeVm;
-		treeVm?.BeginBrowserFlatBatchUpdate();
+		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(Children);
+		TreeVm?.BeginBrowserFlatBatchUpdate();
 		try
 		{
 			if (drawableIfcNode is CompositeSlab { Children: var children } && children.Any())
 			{
 				foreach (Slab item in children)
 				{
-					BuildingBrowserEntityNode buildingBrowserEntityNode = new BuildingBrowserEntityNode(base.Building, this, item);
-					buildingBrowserEntityNode.TreeVm = base.TreeVm;
-					base.Children.Add(buildingBrowserEntityNode);
-					RegisterInLookup(buildingBrowserEntityNode);
+					BuildingBrowserEntityNode slabNode = new BuildingBrowserEntityNode(Building, this, item);
+					slabNode.TreeVm = TreeVm;
+					Children.Add(slabNode);
+					RegisterInLookup(slabNode);
 				}
 			}
 			if (drawableIfcNode.Openings != null && drawableIfcNode.Openings.Any())
 			{
 				foreach (Opening opening in drawableIfcNode.Openings)
 				{
-					BuildingBrowserEntityNode buildingBrowserEntityNode2 = new BuildingBrowserEntityNode(base.Building, this, opening);
-					buildingBrowserEntityNode2.TreeVm = base.TreeVm;
-					base.Children.Add(buildingBrowserEntityNode2);
-					RegisterInLookup(buildingBrowserEntityNode2);
+					BuildingBrowserEntityNode openingNode = new BuildingBrowserEntityNode(Building, this, opening);
+					openingNode.TreeVm = TreeVm;
+					Children.Add(openingNode);
+					RegisterInLookup(openingNode);
 				}
 			}
 		}
 		finally
 		{
-			BuildingTreeViewModel? treeVm2 = base.TreeVm;
-			treeVm2?.EndBrowserFlatBatchUpdate();
+			TreeVm?.EndBrowserFlatBatchUpdate();
 		}
 		// Unlike storey and category nodes, the flag is set only after building, so it is set only
 		// after the batch has ended.
 		_nestedMaterialized = true;
 		// If nothing was added, the glyph is hidden so the row no longer offers expansion.
-		if (!base.Children.Any())
+		if (!Children.Any())
 		{
-			base.ExpandGlyphVisibility = System.Windows.Visibility.Collapsed;
+			ExpandGlyphVisibility = System.Windows.Visibility.Collapsed;
 		}
 	}
 
 	protected override void OnCollapsed()
 	{
-		BuildingTreeViewModel? treeVm = base.TreeVm;
-		treeVm?.ClearSubtreeForCollapse(this);
+		TreeVm?.ClearSubtreeForCollapse(this);
 		_nestedMaterialized = false;
-		DrawableIfcNode drawableIfcNode = base.DerivedFrom as DrawableIfcNode;
+		DrawableIfcNode drawableIfcNode = DerivedFrom as DrawableIfcNode;
 		if (drawableIfcNode != null)
 		{
 			// Expandability is recomputed from the domain object on collapse, so sub-slabs or
 			// openings that changed meanwhile are reflected.
-			bool flag = (drawableIfcNode is CompositeSlab { Children: var children } && children.Any()) || (drawableIfcNode.Openings != null && drawableIfcNode.Openings.Any());
-			base.ExpandGlyphVisibility = (flag ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-			if (flag)
+			bool hasNestedChildren = (drawableIfcNode is CompositeSlab { Children: var children } && children.Any()) || (drawableIfcNode.Openings != null && drawableIfcNode.Openings.Any());
+			ExpandGlyphVisibility = (hasNestedChildren ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+			if (hasNestedChildren)
 			{
-				base.Children.Add(new BuildingBrowserExpandPlaceholderNode(base.Building, this));
+				Children.Add(new BuildingBrowserExpandPlaceholderNode(Building, this));
 			}
 		}
 	}
@@ -108,7 +105,7 @@ public sealed class BuildingBrowserEntityNode : BuildingBrowserNode
 	/// </summary>
 	protected override void ApplyVisibilityToDomainWhenNotFullyMaterialized(bool value)
 	{
-		DrawableIfcNode drawableIfcNode = base.DerivedFrom as DrawableIfcNode;
+		DrawableIfcNode drawableIfcNode = DerivedFrom as DrawableIfcNode;
 		if (drawableIfcNode != null)
 		{
 			DisplayManager.BeginBulkVisibilityUpdate();

@@ -49,12 +49,12 @@ public abstract class BuildingBrowserNode : INotifyPropertyChanged
 	{
 		get
 		{
-			int num = 0;
+			int depth = 0;
 			for (BuildingBrowserNode? parent = Parent; parent != null; parent = parent.Parent)
 			{
-				num++;
+				depth++;
 			}
-			return num * 10;
+			return depth * 10;
 		}
 	}
 

@@ -19,10 +19,10 @@ public sealed class BuildingBrowserStoreyNode : BuildingBrowserNode
 		: base(building, parent, storey.Name + " (" + storey.LongName + ")", storey.GetTypeStr(), storey)
 	{
 		_storey = storey;
-		base.IsChecked = storey.Visible;
+		IsChecked = storey.Visible;
 		// The glyph is set from the domain lists, because no child nodes exist until the node is
 		// expanded.
-		base.ExpandGlyphVisibility = (HasAnyCategory() ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+		ExpandGlyphVisibility = (HasAnyCategory() ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
 	}
 
 	private bool HasAnyCategory()
@@ -39,11 +39,10 @@ public sealed class BuildingBrowserStoreyNode : BuildingBrowserNode
 		// The flag is set before building, so a re-entrant expand during the batch does not add
 		// the categories twice.
 		_categoriesMaterialized = true;
-		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(base.Children);
-		BuildingTreeViewModel? treeVm = base.TreeVm;
+		BuildingBrowserPlaceholderSupport.RemoveExpandPlaceholders(Children);
 		// Child additions are grouped in one flat-list batch. The matching End sits in finally, so
 		// an exception cannot leave the batch open.
-		treeVm?.BeginBrowserFlatBatchUpdate();
+		TreeVm?.BeginBrowserFlatBatchUpdate();
 		try
 		{
 			TryAddCategory("Walls", _storey.Walls.Select((Wall x) => (DrawableIfcNode)x).ToList());
@@ -55,8 +54,7 @@ public sealed class BuildingBrowserStoreyNode : BuildingBrowserNode
 		}
 		finally
 		{
-			BuildingTreeViewModel? treeVm2 = base.TreeVm;
-			treeVm2?.EndBrowserFlatBatchUpdate();
+			TreeVm?.EndBrowserFlatBatchUpdate();
 		}
 	}
 
@@ -66,12 +64,11 @@ public sealed class BuildingBrowserStoreyNode : BuildingBrowserNode
 	/// </summary>
 	protected override void OnCollapsed()
 	{
-		BuildingTreeViewModel? treeVm = base.TreeVm;
-		treeVm?.ClearSubtreeForCollapse(this);
+		TreeVm?.ClearSubtreeForCollapse(this);
 		_categoriesMaterialized = false;
 		if (HasAnyCategory())
 		{
-			base.Children.Add(new BuildingBrowserExpandPlaceholderNode(base.Building, this));
+			Children.Add(new BuildingBrowserExpandPlaceholderNode(Building, this));
 		}
 	}
 
@@ -104,9 +101,9 @@ public sealed class BuildingBrowserStoreyNode : BuildingBrowserNode
 	{
 		if (list.Any())
 		{
-			BuildingBrowserCategoryNode buildingBrowserCategoryNode = new BuildingBrowserCategoryNode(base.Building, this, title, list);
-			buildingBrowserCategoryNode.TreeVm = base.TreeVm;
-			base.Children.Add(buildingBrowserCategoryNode);
+			BuildingBrowserCategoryNode buildingBrowserCategoryNode = new BuildingBrowserCategoryNode(Building, this, title, list);
+			buildingBrowserCategoryNode.TreeVm = TreeVm;
+			Children.Add(buildingBrowserCategoryNode);
 		}
 	}
 }
