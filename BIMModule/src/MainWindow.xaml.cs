@@ -584,8 +584,7 @@ namespace BIMModule
         // element properties
         private void PropToggleButton_Click(object sender, MouseButtonEventArgs e)
         {
-            if (!(sender is FrameworkElement fe) || !(fe.DataContext is PropertyTreeItem ptviRaw)) return;
-            PropertyTreeItem ptvi = ptviRaw;
+            if (!(sender is FrameworkElement fe) || !(fe.DataContext is PropertyTreeItem ptvi)) return;
 
             ptvi.IsExpanded = !ptvi.IsExpanded;
             // The grid is a flat list, so expanding a set means inserting its children directly

@@ -60,13 +60,11 @@ namespace BIMModule.Helpers
         /// </summary>
         internal static bool Execute(string input, string output)
         {
-            int error = 0;
-            string inputPath = input;
-            DxfDocument dxfDocument = DxfDocument.Load(inputPath);
+            DxfDocument dxfDocument = DxfDocument.Load(input);
 
             Settings = DxfBIMToolsProxy.GetIfcSettings(dxfDocument);
 
-            // Get all objectss
+            // Get all objects
             var cadObjects = DxfBIMToolsProxy.GetCADObjects(dxfDocument);
             var beams = cadObjects.OfType<CADBeam>().ToList();
             var walls = cadObjects.OfType<CADWall>().ToList();

@@ -379,7 +379,7 @@ namespace BIMModule.Models.IfcProductModels
             polyline.Vertexes.Add(point.ToNetDxfVector3());
         }
 
-        private void AppendElementSpecifixPropsToXdata(netDxf.Entities.EntityObject obj)
+        private void AppendElementSpecificPropsToXdata(netDxf.Entities.EntityObject obj)
         {
             var p = IfcNode.BuildReinforcingBarStdPropsRecords(NominalDiameter, BarLength, Name, ObjectType);
             ApplicationRegistry appReg = new ApplicationRegistry("StdProps");
@@ -391,11 +391,11 @@ namespace BIMModule.Models.IfcProductModels
         //override export to dxf func
         public override EntityObject ToDxf()
         {
-            netDxf.Entities.Polyline3D dim1 = createDxfPolyline();
+            netDxf.Entities.Polyline3D polyline = createDxfPolyline();
             // Only the first mesh transform is applied, placing the polyline in world coordinates.
             if (transformations.Count > 0)
             {
-                dim1.TransformBy(transformations[0]);
+                polyline.TransformBy(transformations[0]);
             }
 
             ApplicationRegistry appReg = new ApplicationRegistry("SBeXpress");
@@ -425,10 +425,10 @@ namespace BIMModule.Models.IfcProductModels
                     xRec.XDataRecord.Add(zOffset);
                 }
             }
-            dim1.XData.Add(xRec);
-            addPropertiesToDxf(dim1);
-            AppendElementSpecifixPropsToXdata(dim1);
-            return dim1;
+            polyline.XData.Add(xRec);
+            addPropertiesToDxf(polyline);
+            AppendElementSpecificPropsToXdata(polyline);
+            return polyline;
         }
 
         public override void GetShapes(IReadOnlyDictionary<int, List<XbimShapeInstance>> shapesByProduct)
