@@ -164,7 +164,7 @@ namespace BIMModule.Helpers
 
                     if (hasEmptyRepresentation)
                     {
-                        Console.WriteLine($"Failed to save IFC: Found empty shape representations");
+                        Console.WriteLine("Failed to save IFC: Found empty shape representations");
                         return false;
                     }
                     else

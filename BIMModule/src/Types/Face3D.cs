@@ -211,7 +211,7 @@ namespace BIMModule.Types
         {
             // Requires at least one triangle, because the plane below is built from the first
             // three indices.
-            if (mesh.Positions.Count < 3 || mesh.TriangleIndices.Count < 3) throw new ArgumentException($"Mesh must have at least one triangle.");
+            if (mesh.Positions.Count < 3 || mesh.TriangleIndices.Count < 3) throw new ArgumentException("Mesh must have at least one triangle.");
 
             // Create material
             Color col = Colors.Gray;
